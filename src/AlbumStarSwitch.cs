@@ -1,0 +1,46 @@
+using UnityEngine;
+
+/// <summary>
+/// Property value switch for albums.
+/// </summary>
+[AddComponentMenu("Uber/Misc/AlbumStarSwitch")]
+class AlbumStarSwitch : MonoBehaviour
+{
+    public Album album = null;
+
+    private void OnEnable()
+    {
+        var starChild = GetStarChild("OnEnable");
+        if (starChild == null) return;
+
+        starChild.SetActive(true, this);
+    }
+
+    private void OnDisable()
+    {
+        var starChild = GetStarChild("OnDisable");
+        if (starChild == null) return;
+        
+        starChild.SetActive(false, this);
+    }
+
+    /// <summary>
+    /// The child index equals the star count, so 0 to 4 stars need five children. Too few children
+    /// is logged and nothing is toggled.
+    /// </summary>
+    private GameObject GetStarChild(string context)
+    {
+        // Reading numStars may load the album from the store.
+        int numStars = album.numStars;
+        if (numStars < 0) return null;
+
+        var _transform = transform;
+        if (numStars >= _transform.childCount)
+        {
+            Debug.LogError($"Unable to process {this}/{context}: Not enough children.", this);
+            return null;
+        }
+
+        return _transform.GetChild(numStars).gameObject;
+    }
+}

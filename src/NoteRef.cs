@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[AddComponentMenu("Uber/Note/NoteRef")]
+public class NoteRef : MonoBehaviour {
+    public Note note;
+}
