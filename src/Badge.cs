@@ -168,7 +168,7 @@ public class Badge : ScriptableObject
     /* 
      * Clear the cached badge states, then invoke |callback|. 
      */
-    public static void LoadAllState(System.Action callback)
+    public static void LoadAllState(System.Action callback = null)
     {
         _knownBadgeStates.Clear();
         callback?.Invoke();

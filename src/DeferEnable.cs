@@ -1,8 +1,4 @@
-using Uber;
-
 using UnityEngine;
-
-using Director = Uber.Director;
 
 [AddComponentMenu("Uber/Enabler/DeferEnable")]
 class DeferEnable : MonoBehaviour, IAction<object>

@@ -324,7 +324,7 @@ public static class DictionaryExt
         return def;
     }
 
-    public static void SetJS(this Dictionary<string, object> dictionary, string key, int value, int def)
+    public static void SetJS(this Dictionary<string, object> dictionary, string key, int value, int def = 0)
     {
         if (value != def)
             dictionary[key] = value;
@@ -350,7 +350,7 @@ public static class DictionaryExt
     /// string != compares contents; a null value against a "" default counts as different and is
     /// stored.
     /// </summary>
-    public static void SetJS(this Dictionary<string, object> dictionary, string key, string value, string def)
+    public static void SetJS(this Dictionary<string, object> dictionary, string key, string value, string def = "")
     {
         if (value != def)
             dictionary[key] = value;

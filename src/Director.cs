@@ -287,7 +287,7 @@ public class Director : Nexus.Client<Director>
 
     private PeriodicEventScheduler<IAction<object>,float> _scheduler = new PeriodicEventScheduler<IAction<object>,float>(new SchedulerClock());
 
-    public void ScheduleAction(float time, Behaviour owner, IAction<object> action, object token)
+    public void ScheduleAction(float time, Behaviour owner, IAction<object> action, object token = null)
     {
         // Time is an absolute Director time, compared against now, which stops while paused.
         _scheduler.WatchOnEvent(owner, action, 0f, time, token);
@@ -300,7 +300,7 @@ public class Director : Nexus.Client<Director>
 
     private PeriodicEventScheduler<IAction<object>,int> _frameScheduler = new PeriodicEventScheduler<IAction<object>,int>(new FrameSchedulerClock());
 
-    public void DeferAction(int frames, Behaviour owner, IAction<object> action, object token)
+    public void DeferAction(int frames, Behaviour owner, IAction<object> action, object token = null)
     {
         // Fires frames frames from now by Unity frame count, regardless of pause.
         _frameScheduler.WatchOnEvent(owner, action, 0, Time.frameCount + frames, token);

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Uber;
-
 [AddComponentMenu("Uber/Enabler/EnableChildren")]
 public class EnableChildren : MonoBehaviour, Walk.ITreeVisitor
 {

@@ -14,7 +14,7 @@ public static class MathExt
 	/// <summary>
 	/// Strict less-than: a difference equal to tolerance does not count as similar.
 	/// </summary>
-	public static bool Similar(float a, float b, float tolerance)
+	public static bool Similar(float a, float b, float tolerance = 0.0001f)
 	{
 		return ((a > b) ? (a - b) : (b - a)) < tolerance;
 	}

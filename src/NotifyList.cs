@@ -118,7 +118,7 @@ public class NotifyList<T,O>: IEnumerable<NotifyList<T,O>.Info>
   /// * Note: The following Iencumerable-safe behavior is only true while
   ///   enumeration is in progress.  Calling Add(x) and then Remove(x) on
   ///   an un-notified entry will cause an essentially silent no-op.
-  public bool Add(UnityEngine.Object owner, T notify, O token)
+  public bool Add(UnityEngine.Object owner, T notify, O token = default(O))
   {
     if (owner == null)
       return false;

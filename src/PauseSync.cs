@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Director = Uber.Director;
-
 [AddComponentMenu("Uber/Misc/PauseSync")]
 public class PauseSync : MonoBehaviour, Director.IPauseWatcher
 {

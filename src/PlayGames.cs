@@ -439,7 +439,7 @@ public class PlayGames : UnityEngine.MonoBehaviour
 		int span,
 		int collection,
 		int maxResults,
-		bool forceLoad)
+		bool forceLoad = false)
 	{
 		Debug.Log("Calling LoadTopScores");
 		// Replaces any pending top-score callback; span and collection take the TIME_SPAN_ and
@@ -455,7 +455,7 @@ public class PlayGames : UnityEngine.MonoBehaviour
 		int span,
 		int collection,
 		int maxResults,
-		bool forceLoad)
+		bool forceLoad = false)
 	{
 
 		Debug.Log("Calling LoadPlayerScores");

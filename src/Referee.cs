@@ -111,7 +111,7 @@ public class Referee : Nexus.Client<Referee>, Badge.IProgressWatcher
 		PushMultiplier();
 	}
 
-	public void AddScoreWatcher<T> (T watcher, object token) where T: UnityEngine.Object, IScoreWatcher
+	public void AddScoreWatcher<T> (T watcher, object token = null) where T: UnityEngine.Object, IScoreWatcher
 	{
 		_scoreWatchers.Add( watcher, watcher, token );
 	}

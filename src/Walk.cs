@@ -21,7 +21,7 @@ public static partial class Walk
   /// <summary>
   /// Enumerates all types in all scenes.
   /// </summary>
-  public static IEnumerable<T> FindAllInScene<T>(Scene? scene, bool includeInactive = true) where T : Component
+  public static IEnumerable<T> FindAllInScene<T>(Scene? scene = null, bool includeInactive = true) where T : Component
   {
     // Without a scene, every loaded instance of T is returned, including prefabs and assets that
     // are not in any scene, since Resources.FindObjectsOfTypeAll does not filter by scene.
@@ -66,14 +66,14 @@ public static partial class Walk
   /// Walks all child objects of the given GameObject and yields those
   /// directly below it.
   /// </summary>
-  public static ChildEnumerable Children(GameObject go)
+  public static ChildEnumerable Children(this GameObject go)
   {
     return ChildEnumerable.New(go);
   }
   /// <summary>
   /// Gets the parent game object of the given object, or null if there is no parent.
   /// </summary>
-  public static GameObject Parent(GameObject go)
+  public static GameObject Parent(this GameObject go)
   {
     if(!go) return null;
     Transform p = go.transform.parent;
@@ -83,7 +83,7 @@ public static partial class Walk
   /// <summary>
   /// Gets the parent game object's component of the given type.
   /// </summary>
-  public static T Parent<T>(GameObject go) where T : Component
+  public static T Parent<T>(this GameObject go) where T : Component
   {
     if(!go) return default(T);
     Transform p = go.transform.parent;
@@ -99,7 +99,7 @@ public static partial class Walk
     return LineageEnumerable.New(go);
   }
   /// <summary>
-  /// Yields all of the T instances from the given game object and upward.
+  /// Yields all of the T instances above the given game object, starting at its parent.
   /// This is an indirect decendant-query.
   /// </summary>
   public static LineageEnumerable<T> Lineage<T>(GameObject go) where T : Component
@@ -378,6 +378,16 @@ public static partial class Walk
 	  public void Reset()
 	  {
       root = null;
+	  }
+	  public bool MoveNext()
+	  {
+      while(root)
+      {
+        root = root.parent;
+        current = root ? root.GetComponent<T>() : default(T);
+        if(current) return true;
+      }
+      return false;
 	  }
     public static LineageEnumerator<T> New(GameObject go)
     {
