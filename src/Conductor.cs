@@ -754,7 +754,6 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
 
         _barCount++;
 
-        _secondsPerBar = barDuration;
         _trackBarTime += _secondsPerBar ?? 0;
 
         _secondsPerBar = barDuration;

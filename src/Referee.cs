@@ -271,8 +271,9 @@ public class Referee : Nexus.Client<Referee>, Badge.IProgressWatcher
 
 	#region unity messages
 
-	private void Awake ()
+	protected override void Begin ()
 	{
+		base.Begin ();
 		Badge.LoadAllState( () => _badgesReady = true );
 		Reset ();
 	}

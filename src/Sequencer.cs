@@ -228,9 +228,8 @@ public class Sequencer : MonoBehaviour {
     if (debug) {
       Debug.Log(string.Format("Sequencer.OnEnable on {0}", this), this);
     }
-    // Enabling with no state starts at the first child. An existing state is kept, because the
-    // step then takes it as its reference and moves on to the next child.
-    if (autoStep) {
+    // Enabling with no state starts at the first child. An existing state is kept.
+    if (autoStep && activeState == null) {
       Step(null, this, forward: true, loop: false);
     }
   }
