@@ -13,7 +13,7 @@ namespace MiniJSON
     public static class Json
     {
         /// <summary>Dictionary&lt;string, object&gt;, List&lt;object&gt;, string, bool, null, int for
-        /// whole numbers that fit (long when larger), double otherwise; null for malformed
+        /// whole numbers that fit, double otherwise (as DictionaryExt.GetJS reads them); null for malformed
         /// text.</summary>
         public static object Deserialize(string json)
         {
@@ -48,11 +48,8 @@ namespace MiniJSON
                     return e.GetString();
                 case JsonValueKind.Number:
                     int i;
-                    long l;
                     if (e.TryGetInt32(out i))
                         return i;
-                    if (e.TryGetInt64(out l))
-                        return l;
                     return e.GetDouble();
                 case JsonValueKind.True:
                     return true;

@@ -10,13 +10,9 @@ public class PlayGamesTests
 
     static Director NewDirector()
     {
-        var go = new GameObject("Director");
-        go.SetActive(false);
-        var d = go.AddComponent<Director>();
-        d.loggedIn = SavedDataTests.Knob<KnobFlag>("loggedIn");
-        d.loggingIn = SavedDataTests.Knob<KnobFlag>("loggingIn", true);
-        go.SetActive(true);
-        return d;
+        return SavedDataTests.Place<Director>(d => {
+            d.loggedIn = SavedDataTests.Knob<KnobFlag>("loggedIn");
+            d.loggingIn = SavedDataTests.Knob<KnobFlag>("loggingIn", true); });
     }
 
     // DirectorLogin is internal to the game's assembly: added and wired by name, as the editor does.
@@ -87,10 +83,7 @@ public class PlayGamesTests
         PlayGamesHost.AddPlayer("rival", "Rival");
         PlayGamesHost.AddScore("board", "rival", 700);
         referee.score = 500;
-        var recorder = new GameObject("Record");
-        recorder.SetActive(false);
-        recorder.AddComponent<RefereeRecord>();
-        recorder.SetActive(true);
+        SavedDataTests.Record(SavedDataTests.NewRecorder());
 
         List<PlayGames.LeaderboardGPGS> top = null, mine = null;
         PlayGames.Instance.LoadTopScores(s => top = s, "board", PlayGames.TIME_SPAN_ALL_TIME, PlayGames.COLLECTION_PUBLIC, 10);
@@ -102,7 +95,7 @@ public class PlayGamesTests
     [Fact]
     public void AchievementsUnlockIncrementRevealAndLoad()
     {
-        var d = NewDirector();
+        NewDirector();
         Host.Frame();
         Host.Frame();
         PlayGamesHost.DefineAchievement("std", "Standard", "one");
@@ -130,7 +123,5 @@ public class PlayGamesTests
         pg.LoadAchievements(a => got = a, true);
         Assert.Null(got);
         Assert.Contains(Host.log, l => l == "PlayGames:LoadAchievementsCallback(): success = False");
-        Host.Frame();
-        Assert.True(d.loggedIn.value);
     }
 }

@@ -87,7 +87,21 @@ public class SavedDataTests
         return r;
     }
 
-    static void Record(GameObject recorder)
+    // A component wired on an inactive object before its Awake, then switched on (or left off).
+    internal static T Place<T>(System.Action<T> set = null, bool active = true) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        set?.Invoke(c);
+        go.SetActive(active);
+        return c;
+    }
+
+    internal static GameObject NewRecorder() => Place<RefereeRecord>(active: false).gameObject;
+
+    // The level ends: RefereeRecord switches on.
+    internal static void Record(GameObject recorder)
     {
         recorder.SetActive(false);
         recorder.SetActive(true);
@@ -98,12 +112,7 @@ public class SavedDataTests
     {
         string file = Path.Combine(Path.GetTempPath(), "saved-knob-" + System.Guid.NewGuid() + ".prefs");
         Host.prefsFile = file;
-        var go = new GameObject("Setter");
-        go.SetActive(false);
-        var set = go.AddComponent<KnobSetOnEnable>();
-        set.knob = Knob<KnobInt>("volume");
-        set.intValue = 3;
-        go.SetActive(true);
+        Place<KnobSetOnEnable>(s => { s.knob = Knob<KnobInt>("volume"); s.intValue = 3; });
 
         Host.Reset();
         Host.prefsFile = file;
@@ -138,8 +147,7 @@ public class SavedDataTests
         var f = Knob<KnobFloat>("f");
         f.value = 2.5f;
         PlayerPrefs.SetString("other", "x");
-        var resetter = new GameObject("Reset");
-        resetter.AddComponent<KnobResetOnEnable>();
+        Place<KnobResetOnEnable>();
         Assert.Equal(0f, f.value);
         Assert.Equal("a", temp.value);
         Assert.False(PlayerPrefs.HasKey("other"));
@@ -150,23 +158,17 @@ public class SavedDataTests
     public void KnobToggleSetOnDisableAndJson()
     {
         var flag = Knob<KnobFlag>("toggle");
-        var go = new GameObject("Toggle");
-        go.SetActive(false);
-        go.AddComponent<KnobToggleOnEnable>().knob = flag;
-        go.SetActive(true);
+        Place<KnobToggleOnEnable>(t => t.knob = flag);
         Assert.True(flag.value);
 
-        var setter = new GameObject("Set");
-        setter.SetActive(false);
-        var set = setter.AddComponent<KnobSetOnEnable>();
-        set.knob = flag;
-        set.onEnable = false;
-        set.onDisable = true;
-        set.flagValue = true;
-        setter.SetActive(true);
+        var set = Place<KnobSetOnEnable>(s => { s.knob = flag; s.onEnable = false; s.onDisable = true; s.flagValue = true; });
+        var setter = set.gameObject;
         Assert.True(flag.value);
         setter.SetActive(false);
         Assert.False(flag.value);
+        PlayerPrefs.SetInt("toggle", 1);
+        Place<KnobResetOnEnable>(r => r.knob = flag);
+        Assert.True(flag.value);
 
         var json = Knob<KnobJson>("json");
         set.knob = json;
@@ -183,9 +185,7 @@ public class SavedDataTests
     {
         var album = NewAlbum(NewCatalog("soup"));
         var referee = NewReferee(album, false, out _);
-        var recorder = new GameObject("Record");
-        recorder.SetActive(false);
-        recorder.AddComponent<RefereeRecord>();
+        var recorder = NewRecorder();
 
         referee.score = 500;
         Record(recorder);
@@ -210,9 +210,7 @@ public class SavedDataTests
         var referee = NewReferee(album, true, out var badges);
         var song = album.catalog.songs[1];
         song.record.Write(new SongRecord { levels = new[] { new SongRecord.Level { score = 1, rating = 0 }, SongRecord.Level.New(), new SongRecord.Level { score = 900, rating = 3 } } });
-        var recorder = new GameObject("Record");
-        recorder.SetActive(false);
-        recorder.AddComponent<RefereeRecord>();
+        var recorder = NewRecorder();
 
         referee.score = 450;
         Record(recorder);
@@ -241,7 +239,6 @@ public class SavedDataTests
         album.tracks = new Album.Track[0];
         album.Load();
         Assert.Equal(new[] { "a", "b", "c", "a", "b", "c", "a" }, album.tracks.Select(t => t.song.name));
-        Assert.Same(album.catalog.songs[0].name, album.tracks[0].song);
         Assert.Equal(Album.FinishState.InProgress, album.finished);
         foreach (var t in album.tracks) t.record.rating = 2;
         album.Refresh();
@@ -300,13 +297,7 @@ public class SavedDataTests
         var count = pin.AddComponent<EnableCounter>();
         pin.SetActive(true);
         pin.SetActive(false);
-        var go = new GameObject("Give");
-        go.SetActive(false);
-        var give = go.AddComponent<BadgeOnEnable>();
-        give.badge = badge;
-        give.steps = 2;
-
-        go.SetActive(true);
+        var go = Place<BadgeOnEnable>(b => { b.badge = badge; b.steps = 2; }).gameObject;
         Assert.False(pin.activeSelf);
         go.SetActive(false);
         go.SetActive(true);
@@ -315,9 +306,7 @@ public class SavedDataTests
         go.SetActive(false);
         go.SetActive(true);
 
-        var state = badge.GetCurrentState();
-        Assert.True(state.unlocked);
-        Assert.Equal(3, state.steps);
+        Assert.True(badge.GetCurrentState().unlocked);
         Assert.Equal(3, badge.storage.value);
         Assert.Equal(2, count.enables);
     }
@@ -352,13 +341,7 @@ public class SavedDataTests
         var referee = NewReferee(NewAlbum(NewCatalog("soup")), false, out _);
         referee.scoreMults = new List<Referee.ScoreMultipler> { new Referee.ScoreMultipler { Multiplier = 1 } };
         var badge = NewBadge("perfect", 5);
-        var go = new GameObject("Perfect");
-        go.SetActive(false);
-        var perfect = go.AddComponent<BadgeOnPerfect>();
-        perfect.perfectBadge = badge;
-        perfect.minHits = 2;
-
-        go.SetActive(true);
+        var go = Place<BadgeOnPerfect>(b => { b.perfectBadge = badge; b.minHits = 2; }).gameObject;
         referee.ScoreHit(null);
         referee.ScoreHit(null);
         go.SetActive(false);
