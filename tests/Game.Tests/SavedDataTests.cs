@@ -4,20 +4,20 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class KnobCounter : MonoBehaviour, KnobKey.IWatcher
-{
-    public int deltas;
-    public void KnobDelta(KnobKey key) { ++deltas; }
-}
-
-public class EnableCounter : MonoBehaviour
-{
-    public int enables;
-    void OnEnable() { ++enables; }
-}
-
 public class SavedDataTests
 {
+    public class KnobCounter : MonoBehaviour, KnobKey.IWatcher
+    {
+        public int deltas;
+        public void KnobDelta(KnobKey key) { ++deltas; }
+    }
+
+    public class EnableCounter : MonoBehaviour
+    {
+        public int enables;
+        void OnEnable() { ++enables; }
+    }
+
     public SavedDataTests() { Host.Reset(); }
 
     // A knob asset as Unity loads it: its serialized fields are in place before OnEnable.
