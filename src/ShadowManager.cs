@@ -43,10 +43,7 @@ public class ShadowManager : MonoBehaviour
             next = next.parent;
         }
 
-        if (next.parent == null)
-            return false;
-
-        return true;
+        return next == parent;
     }
 
     void Start()
