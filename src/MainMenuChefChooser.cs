@@ -62,7 +62,7 @@ public class MainMenuChefChooser : MonoBehaviour {
             // the whole object is getting turned off, keep our relative timing
             // state around so we can pick back up afterwards.
             _startTime = Nexus.Client<Director>.self.now - _startTime;
-            Nexus.Client<Director>.self.CancelDefer(this);
+            Nexus.Client<Director>.self.CancelAction(this);
         }
         else {
             // Otherwise, remove the animation overriding.
