@@ -28,6 +28,8 @@ public class MenuTests
         return go;
     }
 
+    static GameObject Off(string name) => Go(name, null, false);
+
     static T Add<T>(GameObject go, Action<T> init) where T : Component
     {
         bool active = go.activeSelf;
@@ -55,10 +57,10 @@ public class MenuTests
 
     Catalog.Song Song(string n)
     {
-        var icon = Go("Icon" + n, null, false);
+        var icon = Off("Icon" + n);
         Add<Pin>(Go("Choosing", icon.transform, false), p => p.label = _choosing);
         var s = new Catalog.Song { name = Named<Label>(n), record = Knob<KnobJson>("rec." + n), mainMenu = new MainMenu.SongConfig {
-            icon = icon, avatar = Go("Avatar" + n, null, false), title = Go("Title" + n, null, false), loadEffect = Go("Load" + n, null, false) } };
+            icon = icon, avatar = Off("Avatar" + n), title = Off("Title" + n), loadEffect = Off("Load" + n) } };
         for (int d = 0; d < 3; d++)
             (s.levels[d], s.leaderboards[d]) = (Named<Label>("Levels/" + n + d), "lb" + n + d);
         return s;
@@ -78,8 +80,7 @@ public class MenuTests
         var levels = Go("Levels");
         for (int i = 0; i < slots; i++)
         {
-            var slot = Go("Slot" + i, radio.transform);
-            slot.AddComponent<VRHotspot>();
+            var slot = Go("Slot" + i, radio.transform, true, typeof(VRHotspot));
             Add<Pin>(Go("Lock", slot.transform), p => p.label = locked);
             Go("Level" + i, levels.transform);
         }
@@ -91,7 +92,7 @@ public class MenuTests
             s.levelRadio = radio; s.levels = levels.AddComponent<Sequencer>(); s.lockedLevel = locked;
             s.difficultySettings = diffs.AddComponent<Sequencer>(); s.difficultyRadio = diffRadio;
             s.playButton = Go("Play"); s.levelAvatarRoot = Go("Avatar").transform; s.levelTitleRoot = Go("Title").transform;
-            s.onLevelLoad = Go("OnLoad", null, false).AddComponent<EnableSyncProbe>(); s.lockedLevelPrefab = Go("LockedIcon", null, false);
+            s.onLevelLoad = Off("OnLoad").AddComponent<EnableSyncProbe>(); s.lockedLevelPrefab = Off("LockedIcon");
         });
     }
 
@@ -118,26 +119,22 @@ public class MenuTests
     MainMenuModeCampaign Campaign(MainMenuLevelSelector sel, Catalog cat, float duration = 2)
     {
         var album = Add<Album>(Go("Album"), a => { a.knob = Knob<KnobJson>("album"); a.catalog = cat; a.randomizeNewAlbum = false; });
-        var chooser = Add<MainMenuChefChooser>(Go("Chooser", null, false), c => {
+        var chooser = Add<MainMenuChefChooser>(Off("Chooser"), c => {
             c.duration = duration; c.delay = AnimationCurve.Linear(0, 0.5f, 1, 0.5f); c.choosing = _choosing;
             c.tick = Go("Tick", null, false, typeof(Flashes)); c.ding = Go("Ding", null, false, typeof(Flashes));
             c.catalog = cat; c.levelSelector = sel; c.album = album;
         });
         return Add<MainMenuModeCampaign>(Go("Campaign"), m => {
             m.album = album; m.levelSelector = sel; m.chooser = chooser.gameObject; m.score = Score();
-            m.onWin = Go("Win", null, false); m.onLose = Go("Lose", null, false); m.resetButton = Go("ResetButton", null, false);
-            m.onAlbumReset = Go("AlbumReset", null, false).AddComponent<EnableSyncProbe>();
+            m.onWin = Off("Win"); m.onLose = Off("Lose"); m.resetButton = Off("ResetButton");
+            m.onAlbumReset = Off("AlbumReset").AddComponent<EnableSyncProbe>();
         });
     }
 
-    static Director SignedInDirector()
+    static MainMenuModeLeaderboards Leaderboards(MainMenuLevelSelector sel, Catalog cat)
     {
-        return Add<Director>(Go("Director"), d => { d.loggedIn = Knob<KnobFlag>("loggedIn"); d.loggingIn = Knob<KnobFlag>("loggingIn"); });
-    }
-
-    static MainMenuModeLeaderboards Leaderboards(Director dir, MainMenuLevelSelector sel, Catalog cat)
-    {
-        var row = Go("Entry", null, false);
+        var dir = Add<Director>(Go("Director"), d => (d.loggedIn, d.loggingIn) = (Knob<KnobFlag>("loggedIn"), Knob<KnobFlag>("loggingIn")));
+        var row = Off("Entry");
         row.transform.localPosition = new Vector3(0, -1, 0);
         foreach (var part in new[] { "Rank", "Name", "Score" })
             Go(part, row.transform).AddComponent<TextMesh>();
@@ -145,7 +142,7 @@ public class MenuTests
             m.catalog = cat; m.levelSelector = sel; m.difficulty = sel.difficultySettings; m.knobCheat = Knob<KnobFlag>("cheat");
             m.knobLoggedIn = dir.loggedIn; m.knobLeaderboardLoading = Knob<KnobFlag>("lb.loading"); m.knobLeaderboardGlobal = Knob<KnobFlag>("lb.global");
             m.knobLeaderboardGlobal.value = true; m.saveLevel = Knob<KnobInt>("lb.level"); m.saveDifficulty = Knob<KnobInt>("lb.difficulty");
-            m.entryRoot = Go("Entries").transform; m.entryPrefab = row; m.separatorPrefab = Go("Separator", null, false);
+            m.entryRoot = Go("Entries").transform; m.entryPrefab = row; m.separatorPrefab = Off("Separator");
             m.noEntries = Go("NoEntries");
         });
     }
@@ -340,7 +337,7 @@ public class MenuTests
     {
         PlayGamesHost.AddScore("lbA0", "ann", 500);
         PlayGamesHost.AddScore("lbA0", "bob", 900);
-        var lb = Leaderboards(SignedInDirector(), Selector(2), Catalog(Song("A"), Song("B")));
+        var lb = Leaderboards(Selector(2), Catalog(Song("A"), Song("B")));
         Assert.Empty(Rows(lb));
 
         Host.Run(0.1f);
@@ -356,7 +353,7 @@ public class MenuTests
         for (int i = 0; i < 11; i++)
             PlayGamesHost.AddScore("lbA0", "p" + i, 1000 + i);
         PlayGamesHost.AddScore("lbA0", PlayGamesHost.playerId, 5);
-        var lb = Leaderboards(SignedInDirector(), Selector(1), Catalog(Song("A")));
+        var lb = Leaderboards(Selector(1), Catalog(Song("A")));
         Host.Run(0.1f);
 
         var rows = Rows(lb);
@@ -371,7 +368,7 @@ public class MenuTests
         PlayGamesHost.AddScore("lbB0", "cat", 300);
         PlayGamesHost.AddScore("lbB0", "dan", 800);
         var sel = Selector(2);
-        var lb = Leaderboards(SignedInDirector(), sel, Catalog(Song("A"), Song("B")));
+        var lb = Leaderboards(sel, Catalog(Song("A"), Song("B")));
         Host.Run(0.1f);
         Assert.Empty(Rows(lb));
         Assert.True(lb.noEntries.activeSelf);
