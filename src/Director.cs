@@ -227,11 +227,11 @@ public class Director : Nexus.Client<Director>
             }
             // calculate median frame time
             var middle = frameTimeBuffer.Count / 2;
-            var odd = (frameTimeBuffer.Count % 2 == 1) && frameTimeBuffer.Count > 1;
+            var even = (frameTimeBuffer.Count % 2 == 0) && frameTimeBuffer.Count > 1;
             frameTimeBuffer.Sort();
             var median = frameTimeBuffer[middle];
-            if (odd)
-                median = (median + frameTimeBuffer[middle+1]) / 2f;
+            if (even)
+                median = (median + frameTimeBuffer[middle-1]) / 2f;
             // calculate median of variances around median :)
             foreach (var delta in frameTimeBuffer)
             {
@@ -241,8 +241,8 @@ public class Director : Nexus.Client<Director>
             // Median absolute deviation reuses the same middle index, since both lists have equal
             // length.
             var variance = frameVarianceBuffer[middle];
-            if (odd)
-                variance = (variance + frameVarianceBuffer[middle+1]) / 2f;
+            if (even)
+                variance = (variance + frameVarianceBuffer[middle-1]) / 2f;
             // get cutoff at 75%
             var maxVariance = frameVarianceBuffer[(middle + frameVarianceBuffer.Count) / 2];
             // sum variances up to be within 75% of median

@@ -126,7 +126,9 @@ namespace UnityEngine
             }
             if (old != null) Engine.ChildrenChanged(old);
             if (p != null) Engine.ChildrenChanged(p);
-            if (wasActive != go.activeInHierarchy) Engine.Refresh(go);
+            // Also when it stays active: moved out of a parent whose activation is still running,
+            // it is woken under its new parent.
+            if (wasActive != go.activeInHierarchy || go.activeInHierarchy) Engine.Refresh(go);
         }
 
         public int childCount { get { return children.Count; } }
