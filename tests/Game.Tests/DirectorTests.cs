@@ -210,8 +210,8 @@ public class DirectorTests
         Assert.Equal(0.9f, VRSettings.renderViewportScale);
     }
 
-    // Frames are mostly at a (the fast half) and b; the median decides whether the slow c frames
-    // fall outside the cutoff. Held at or above 50 fps the scale stays 1.
+    // Three bands of frame times, where the median decides whether the outer band falls inside the
+    // 75% cutoff: with the true median the rate counts as 50 fps or more and the scale stays 1.
     [Fact]
     public void AutoScaleTakesTheMedianOfEvenAndOddCounts()
     {
