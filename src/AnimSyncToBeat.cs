@@ -23,10 +23,10 @@ public class AnimSyncToBeat : MonoBehaviour, Conductor.IWatcher
     {
         if (animator == null) animator = GetComponent<Animator>();
         if (animator != null) {
-            // Speed is the rounded length divided by the native length; for example, 0.9 s rounded
-            // to 1.0 s gives about 1.11. nativeTime must not be zero.
+            // Speed is the native length divided by the rounded length; for example, 0.9 s rounded
+            // to 1.0 s gives 0.9. nativeTime must not round to zero.
             float speed = Conductor.isPlaying ? 
-                Conductor.RoundTimeToBeat(nativeTime) / nativeTime : 1.0f;
+                nativeTime / Conductor.RoundTimeToBeat(nativeTime) : 1.0f;
             if (!string.IsNullOrEmpty(parameter)) animator.SetFloat(parameter, speed);
             else animator.speed = speed;
         }
