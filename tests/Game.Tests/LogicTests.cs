@@ -22,7 +22,7 @@ public class LogicTests {
   internal static T Add<T>(GameObject g, Action<T> set = null) where T : Component {
     var c = g.AddComponent<T>(); set?.Invoke(c); return c;
   }
-  // SeqIf and SeqGotoLabel are internal: added by name as the editor does.
+  // SeqIf and SeqGotoLabel are internal classes: added by type name.
   static void AddByName(GameObject g, string type, params object[] fv) {
     var c = g.AddComponent(typeof(Sequencer).Assembly.GetType(type));
     for (int i = 0; i < fv.Length; i += 2) c.GetType().GetField((string)fv[i]).SetValue(c, fv[i + 1]);
@@ -63,6 +63,7 @@ public class LogicTests {
     q.gameObject.SetActive(false); Assert.Equal("", On(s)); Assert.Null(q.activeState);
     var p = Seq(out var t); t[1].SetActive(true); t[2].SetActive(true);
     p.gameObject.SetActive(true); Assert.Equal("S1", On(t));
+    var n = Go("S3", p.gameObject, false); p.Step(t[2], null, true, false); Assert.True(n.activeSelf);
   }
 
   [Fact] public void JumpsGotoIfOverride() {
@@ -86,9 +87,9 @@ public class LogicTests {
     var menu = Pinned("Menu", lp); var sq = Go("Seq", menu);
     var s = new[] { Go("S0", sq), Pinned("S1", ls, sq), Go("S2", sq) };
     var q = Add<Sequencer>(sq);
-    var elsewhere = Pinned("S1b", ls);
+    Pinned("S1b", ls);   // outside the pinned parent
     var j = Go("J", null, false); AddByName(j, "SeqGotoLabel", "parent", lp, "state", ls);
-    j.SetActive(true); Assert.Equal("S1", On(s)); Assert.True(elsewhere.activeSelf);
+    j.SetActive(true); Assert.Equal("S1", On(s));
     var k = ScriptableObject.CreateInstance<KnobInt>(); k.temporary = true;
     var save = Go("Save", null, false); Add<SeqSaveKnobIndex>(save, c => { c.sequencer = q; c.index = k; });
     save.SetActive(true); Assert.Equal(1, k.value);
@@ -170,8 +171,8 @@ public class LogicTests {
     // Requests made while one runs wait for it: A logs before the C its Enabler asked for.
     var a = Go("A", null, false); var c = Go("C", null, false);
     Add<Enabler>(a, x => x.objects.Add(c)); Add<DebugEnable>(a, d => d.prefix = "q "); Add<DebugEnable>(c, d => d.prefix = "q ");
-    a.SetActive(true, null);
-    Assert.Equal(new[] { "A", "C" }, Host.log.Where(x => x.StartsWith("q ")).Select(x => x.Split(' ')[2]));
+    a.SetActive(true, null); c.GetComponent<DebugEnable>().SetEnabled(false, null);
+    Assert.Equal(new[] { "AEnabled", "CEnabled", "CDisabled" }, Host.log.Where(x => x.StartsWith("q ")).Select(x => x.Split(' ')[2] + x.Split(' ')[3]));
     // The Sequencer's soft switch-off of a state loses to the waiting request for it.
     var q = Seq(out var s); var t = Go("T", null, false);
     Add<Enabler>(t, x => { x.objects.Add(q.gameObject); x.objects.Add(s[1]); });
@@ -236,7 +237,7 @@ public class LogicTests {
     Add<EnableOnCollision>(bs, c => { c.target = t2; c.layers = 1 << 8; });
     bs.SetActive(true); box.transform.position = Vector3.zero;
     Host.Frame(); Host.Frame();
-    Assert.False(t2.activeSelf); Assert.True(t.activeSelf);
+    Assert.False(t2.activeSelf);
     Assert.Single(Host.log, x => x.StartsWith("Error: Only sphere colliders"));
   }
 

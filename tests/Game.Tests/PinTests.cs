@@ -18,7 +18,7 @@ public class PinTests {
     Add<EnableSync>(g, c => { c.labels.Add(l); c.target = t; });
     g.SetActive(true); Assert.False(t.activeSelf);
     var p = Pinned("P", l); Assert.True(t.activeSelf);
-    UnityEngine.Object.Destroy(p); Host.Frame(); Assert.False(t.activeSelf);
+    UnityEngine.Object.Destroy(p.GetComponent<Pin>()); Host.Frame(); Assert.False(t.activeSelf);
     Assert.DoesNotContain(Host.log, x => x.StartsWith("Exception") || x.StartsWith("Error"));
   }
 
