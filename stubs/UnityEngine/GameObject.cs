@@ -48,7 +48,9 @@ namespace UnityEngine
         {
             if (_activeSelf == value || destroyed) return;
             _activeSelf = value;
-            if (tr.parentT == null || tr.parentT.go.activeInHierarchy) Engine.Refresh(this);
+            // Also under an inactive parent: one that is being switched off may not have reached
+            // this child yet (it is retired from an OnDisable above it), and its scripts are still on.
+            Engine.Refresh(this);
         }
         internal void SetActiveRaw(bool value) { _activeSelf = value; }
 
