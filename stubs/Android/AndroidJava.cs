@@ -40,12 +40,6 @@ namespace UnityEngine
             return AndroidJava.Convert<T>(AndroidJava.Invoke(Live(), type, false, methodName, args, typeof(T)));
         }
 
-        public void CallStatic(string methodName, params object[] args)
-        {
-            Live();
-            AndroidJava.Invoke(null, type, true, methodName, args, typeof(void));
-        }
-
         public T CallStatic<T>(string methodName, params object[] args)
         {
             Live();

@@ -99,17 +99,6 @@ namespace GooglePlayGames
             Board(leaderboardId).Add(new Entry { playerId = playerId, score = score, when = DateTime.UtcNow.AddDays(-daysAgo) });
         }
 
-        /// <summary>The best score the player (the local one when null) has on the leaderboard,
-        /// if any.</summary>
-        public static long? BestScore(string leaderboardId, string playerId = null)
-        {
-            playerId = playerId ?? PlayGamesHost.playerId;
-            List<Entry> entries;
-            if (!boards.TryGetValue(leaderboardId, out entries) || !entries.Any(e => e.playerId == playerId))
-                return null;
-            return entries.Where(e => e.playerId == playerId).Max(e => e.score);
-        }
-
         /// <summary>The leaderboard ranked: the best score per player within the span (0 daily,
         /// 1 weekly, else all time) and collection (1 the player and friends, else everyone),
         /// highest first, earlier first on a tie.</summary>

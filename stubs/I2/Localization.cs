@@ -7,12 +7,6 @@ namespace I2.Loc
     public enum eTermType
     {
         Text,
-        Font,
-        Texture,
-        AudioClip,
-        GameObject,
-        Sprite,
-        Material,
     }
 
     public class TermData

@@ -23,6 +23,5 @@ namespace UnityEngine
         internal AsyncOperation() { }
 
         public bool isDone { get { return done || Time.frameCount >= doneFrame; } }
-        public float progress { get { return isDone ? 1f : 0f; } }
     }
 }

@@ -17,11 +17,7 @@ namespace UnityEngine
             Write("Exception: ", exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
         }
 
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogFormat(Object context, string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogWarningFormat(Object context, string format, params object[] args) { LogWarning(string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogErrorFormat(Object context, string format, params object[] args) { LogError(string.Format(format, args)); }
 
         static void Write(string prefix, object message, string trace)

@@ -24,7 +24,6 @@ namespace UnityEngine.SceneManagement
         public int handle { get { return data?.handle ?? 0; } }
         public string name { get { return data?.name; } }
         public string path { get { return data == null ? null : data.path == "" ? "" : "Assets/" + data.path + ".unity"; } }
-        public int buildIndex { get { return data?.buildIndex ?? -1; } }
         public bool isLoaded { get { return data != null && data.valid && data.loaded; } }
         public bool IsValid() { return data != null && data.valid; }
         public int rootCount { get { return data == null || !data.valid ? 0 : data.roots.Count; } }
@@ -95,7 +94,6 @@ namespace UnityEngine.SceneManagement
             if (index < 0 || index >= loadedScenes.Count) throw new ArgumentException("Invalid scene index " + index);
             return new Scene(loadedScenes[index]);
         }
-        public static Scene GetActiveScene() { return new Scene(active); }
 
         public static Scene GetSceneByName(string name)
         {
@@ -118,16 +116,10 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Request(sceneBuildIndex, mode, "" + sceneBuildIndex); }
-        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { Request(BuildIndexOf(sceneName), mode, sceneName); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             return Request(BuildIndexOf(sceneName), mode, sceneName);
-        }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            return Request(sceneBuildIndex, mode, "" + sceneBuildIndex);
         }
 
         // Loads finish in the next frame (Host.Frame calls FinishLoads).
@@ -203,8 +195,6 @@ namespace UnityEngine.SceneManagement
             foreach (var s in loadedScenes) if (s.buildIndex == sceneBuildIndex) return UnloadScene(new Scene(s));
             return false;
         }
-        [Obsolete("Use SceneManager.UnloadSceneAsync.")]
-        public static bool UnloadScene(string sceneName) { return UnloadScene(GetSceneByName(sceneName)); }
 
         static void Unload(SceneData s)
         {

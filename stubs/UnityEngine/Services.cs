@@ -26,7 +26,6 @@ namespace UnityEngine
     {
         internal static bool quit;
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
         public static int targetFrameRate { get; set; } = -1;
         public static void Quit() { quit = true; }
         internal static void Clear() { quit = false; targetFrameRate = -1; }
@@ -34,7 +33,6 @@ namespace UnityEngine
 
     public static class SleepTimeout
     {
-        public const int NeverSleep = -1;
         public const int SystemSetting = -2;
     }
 
@@ -88,7 +86,6 @@ namespace UnityEngine
             }
         }
         public static void SetGlobalFloat(int nameID, float value) { globals[nameID] = value; }
-        public static void SetGlobalFloat(string name, float value) { SetGlobalFloat(PropertyToID(name), value); }
         public static float GetGlobalFloat(int nameID) { float v; return globals.TryGetValue(nameID, out v) ? v : 0f; }
         public static float GetGlobalFloat(string name) { return GetGlobalFloat(PropertyToID(name)); }
     }

@@ -1,7 +1,6 @@
 // Stand-in for the Wwise Unity integration's callback and action types (values as Wwise has them).
 public enum AkCallbackType
 {
-    AK_EndOfEvent = 0x1,
     AK_Marker = 0x4,
     AK_MusicSyncBeat = 0x100,
     AK_MusicSyncBar = 0x200,
@@ -13,21 +12,12 @@ public enum AkActionOnEventType
     AkActionOnEventType_Stop = 0,
     AkActionOnEventType_Pause = 1,
     AkActionOnEventType_Resume = 2,
-    AkActionOnEventType_Break = 3,
 }
 
 public enum AkCurveInterpolation
 {
     AkCurveInterpolation_Log3 = 0,
-    AkCurveInterpolation_Sine = 1,
-    AkCurveInterpolation_Log1 = 2,
-    AkCurveInterpolation_InvSCurve = 3,
     AkCurveInterpolation_Linear = 4,
-    AkCurveInterpolation_SCurve = 5,
-    AkCurveInterpolation_Exp1 = 6,
-    AkCurveInterpolation_SineRecip = 7,
-    AkCurveInterpolation_Exp3 = 8,
-    AkCurveInterpolation_Constant = 9,
 }
 
 /// <summary>Timing of the music segment a music-sync callback comes from, in seconds.</summary>

@@ -29,15 +29,11 @@ namespace UnityEngine
         public float GetFloat(string name) { return Get(StringToHash(name), 0f); }
         public float GetFloat(int id) { return Get(id, 0f); }
 
-        public void SetBool(string name, bool value) { Set(StringToHash(name), value); }
         public void SetBool(int id, bool value) { Set(id, value); }
         public bool GetBool(string name) { return Get(StringToHash(name), false); }
-        public bool GetBool(int id) { return Get(id, false); }
 
         public void SetInteger(string name, int value) { Set(StringToHash(name), value); }
-        public void SetInteger(int id, int value) { Set(id, value); }
         public int GetInteger(string name) { return Get(StringToHash(name), 0); }
-        public int GetInteger(int id) { return Get(id, 0); }
 
         public void SetTrigger(string name) { Set(StringToHash(name), true); }
         public void SetTrigger(int id) { Set(id, true); }
@@ -45,7 +41,6 @@ namespace UnityEngine
         public void ResetTrigger(int id) { Set(id, false); }
         /// <summary>Whether the trigger is set (set and not since reset or rebound).</summary>
         public bool IsTriggerSet(string name) { return GetBool(name); }
-        public bool IsTriggerSet(int id) { return GetBool(id); }
 
         /// <summary>Clears every parameter and trigger.</summary>
         public void Rebind() { _params = null; }

@@ -4,8 +4,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public int cullingMask { get; set; } = -1;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
+        public float nearClipPlane { get; } = 0.3f;
 
         /// <summary>The first enabled camera, active in the hierarchy, on an object tagged
         /// "MainCamera"; null when there is none.</summary>

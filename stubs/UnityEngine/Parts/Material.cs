@@ -42,7 +42,6 @@ namespace UnityEngine
     {
         internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
 
-        public bool isEmpty { get { return values.Count == 0; } }
         public void Clear() { values.Clear(); }
         public void SetColor(int nameID, Color value) { values[nameID] = value; }
         public void SetFloat(int nameID, float value) { values[nameID] = value; }

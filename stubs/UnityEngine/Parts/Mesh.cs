@@ -18,8 +18,6 @@ namespace UnityEngine
 
         // Read-backs are copies, as in Unity.
         public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } }
-        public Color[] colors { get { return (Color[])_colors.Clone(); } }
-        public Vector2[] uv { get { return _uvs[0] == null ? new Vector2[0] : (Vector2[])_uvs[0].Clone(); } }
         /// <summary>The indices of all submeshes, in order.</summary>
         public int[] triangles
         {
@@ -68,7 +66,7 @@ namespace UnityEngine
     {
         private Mesh _shared;
 
-        public Mesh sharedMesh { get { return _shared; } set { _shared = value; } }
+        public Mesh sharedMesh { get { return _shared; } }
 
         /// <summary>As Unity: reading gives a mesh owned by this filter, copying the shared one on
         /// first read; a mesh assigned here is taken as the filter's own.</summary>

@@ -1,12 +1,12 @@
 // Stand-in for Unity's physics: the Collider, BoxCollider, SphereCollider and Rigidbody components and Physics.CheckSphere (overlap tests only; no solver).
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+    public enum PrimitiveType { Sphere = 0, Cube = 3 }
 
     public abstract class Collider : Component
     {
         private bool _enabled = true;
-        public bool enabled { get { return _enabled; } set { _enabled = value; } }
+        public bool enabled { get { return _enabled; } }
 
         /// <summary>Whether the world-space sphere overlaps this collider (touching counts).</summary>
         internal abstract bool Overlaps(Vector3 position, float radius);
@@ -14,8 +14,8 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; } = new Vector3(0f, 0f, 0f);
-        public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
+        public Vector3 center { get; } = new Vector3(0f, 0f, 0f);
+        public Vector3 size { get; } = new Vector3(1f, 1f, 1f);
 
         internal override bool Overlaps(Vector3 position, float radius)
         {
@@ -34,8 +34,8 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; } = new Vector3(0f, 0f, 0f);
-        public float radius { get; set; } = 0.5f;
+        public Vector3 center { get; } = new Vector3(0f, 0f, 0f);
+        public float radius { get; } = 0.5f;
 
         internal override bool Overlaps(Vector3 position, float radius)
         {
@@ -50,7 +50,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
         public bool isKinematic { get; set; }
     }
 
@@ -58,7 +57,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         /// <summary>True when the sphere overlaps an enabled box or sphere collider of an active
         /// object whose layer is in layerMask.</summary>

@@ -3,20 +3,18 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum ShadowCastingMode { Off = 0, On = 1 }
 }
 
 namespace UnityEngine
 {
     public class Renderer : Component
     {
-        private bool _enabled = true;
         private Material _shared;
         // Replaced as a whole on SetPropertyBlock, never changed in place, so a cloned renderer
         // that shares the reference is unaffected by later writes.
         private Dictionary<int, object> _block;
 
-        public bool enabled { get { return _enabled; } set { _enabled = value; } }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
 

@@ -6,8 +6,6 @@ namespace UnityEngine
     public sealed class TextMesh : Component
     {
         public string text { get; set; } = "";
-        public float characterSize { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
-        public Font font { get; set; }
+        public float characterSize { get; } = 1f;
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's Texture and Texture2D assets (size and format only; no pixels are drawn).
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { ARGB32 = 5 }
 
     public class Texture : Object
     {
