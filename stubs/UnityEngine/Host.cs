@@ -11,6 +11,9 @@ namespace UnityEngine
         public static event Action onFrame;
         public static event Action onReset;
 
+        // True once Application.Quit has been called (until Reset).
+        public static bool quitRequested { get { return Application.quit; } }
+
         public static string prefsFile
         {
             get { return PlayerPrefs.file; }
@@ -43,6 +46,8 @@ namespace UnityEngine
             if (path.EndsWith(".unity")) path = path.Substring(0, path.Length - 6);
             SceneManager.registered.Add(new KeyValuePair<string, Action>(path, build));
         }
+
+        public static void PressKey(KeyCode key) { Input.pressed.Add(key); }
 
         public static void Reset()
         {

@@ -343,6 +343,17 @@ public class DirectorTests
     }
 
     [Fact]
+    public void EscapeQuitsTheApplication()
+    {
+        Nexus.Get<Director>();
+        Host.Frame();
+        Assert.False(Host.quitRequested);
+        Host.PressKey(KeyCode.Escape);
+        Host.Frame();
+        Assert.True(Host.quitRequested);
+    }
+
+    [Fact]
     public void RestartApplicationReloadsSceneZeroFromScratch()
     {
         GameObject restart = null;
