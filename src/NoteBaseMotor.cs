@@ -138,8 +138,6 @@ public class NoteBaseMotor : MonoBehaviour, Conductor.IWatcher
 
     void Conductor.IWatcher.Reset()
     {
-        // Reset comes once for each pending beat, so what an earlier call queued is cancelled first.
-        _conductor.CancelOnBeat(this);
         EnqueueNotes();
     }
 

@@ -132,12 +132,14 @@ internal class PeriodicEventScheduler<Watcher,Time> where Time: IComparable<Time
   {
     Misc.Swap(ref _eventResetBuffer, ref _events);
     
+    // A watcher with several pending events is reset once; its Reset queues all of them again.
     foreach (var e in _eventResetBuffer)
     {
-      if (e.owner != null)
+      if (e.owner != null && _resetWatchers.Add(e.watcher))
         resetter.Eval(e.watcher);
     }
     _eventResetBuffer.Clear();
+    _resetWatchers.Clear();
     
     // Re-queuing bumps each pulse's revision, so anything that survived from before the reset is
     // stale.
@@ -199,6 +201,7 @@ internal class PeriodicEventScheduler<Watcher,Time> where Time: IComparable<Time
   List<Event>                 _events         = new List<Event>();
   List<Event>                 _eventTrash     = new List<Event>();
   List<Event>                 _eventResetBuffer= new List<Event>();
+  HashSet<Watcher>            _resetWatchers = new HashSet<Watcher>();
 
   Dictionary<int,EventPulse>  _eventPulses     = new Dictionary<int,EventPulse>();
   List<EventPulse>            _eventPulseTrash = new List<EventPulse>();

@@ -25,8 +25,7 @@ public class VRHotspot : MonoBehaviour
 
   void OnEnable()
   {
-    if (!_enabledHotspots.Contains(this))
-      _enabledHotspots.Add(this);
+    _enabledHotspots.Add(this);
   }
 
   void OnDisable()

@@ -49,9 +49,6 @@ public class VRInput : MonoBehaviour
 
     foreach (VRHotspot hs in VRHotspot.enabledHotspots)
     {
-      if (hs == null)
-        continue;
-
       Vector3 toHotspot = hs.transform.position - origin;
       float distance = toHotspot.magnitude;
 

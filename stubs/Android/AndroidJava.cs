@@ -83,11 +83,8 @@ namespace UnityEngine
     /// name.</summary>
     public class AndroidJavaProxy
     {
-        internal readonly string javaInterface;
-
         public AndroidJavaProxy(string javaInterface)
         {
-            this.javaInterface = javaInterface;
         }
 
         /// <summary>The Java side's call: the method of that name and arity, public or not, with

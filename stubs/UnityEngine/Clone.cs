@@ -62,19 +62,13 @@ namespace UnityEngine
             {
                 t.position = source.tr.position;
                 t.rotation = source.tr.rotation;
-                if (parent != null) t.localScale = Unlossy(source.tr.lossyScale, parent.lossyScale);
+                if (parent != null) t.localScale = Transform.Unscale(source.tr.lossyScale, parent.lossyScale);
             }
 
             foreach (var p in pairs) Deserialize(p.Value);
             if (parent != null) Engine.ChildrenChanged(parent);
             if (root.activeInHierarchy) Engine.Refresh(root);
             return original is GameObject ? root : map[original];
-        }
-
-        static Vector3 Unlossy(Vector3 lossy, Vector3 parentLossy)
-        {
-            return new Vector3(parentLossy.x == 0f ? 0f : lossy.x / parentLossy.x, parentLossy.y == 0f ? 0f : lossy.y / parentLossy.y,
-                parentLossy.z == 0f ? 0f : lossy.z / parentLossy.z);
         }
 
         static void Visit(GameObject g, Action<GameObject> act)

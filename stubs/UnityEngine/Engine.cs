@@ -122,9 +122,14 @@ namespace UnityEngine
 
         static void Retire(Component c)
         {
+            Disable(c);
+            if (c.awoken) Send(c, OnDestroy);
+        }
+
+        static void Disable(Component c)
+        {
             if (c.on) { c.on = false; Send(c, OnDisable); }
             if (c is MonoBehaviour mb) mb.StopAllCoroutines();
-            if (c.awoken) Send(c, OnDestroy);
         }
 
         static void DestroyObject(GameObject go)
@@ -133,11 +138,7 @@ namespace UnityEngine
             Gather(go, all);
             foreach (var g in all) g.dying = true;
             foreach (var g in all)
-                foreach (var c in g.components.ToArray())
-                {
-                    if (c.on) { c.on = false; Send(c, OnDisable); }
-                    if (c is MonoBehaviour mb) mb.StopAllCoroutines();
-                }
+                foreach (var c in g.components.ToArray()) Disable(c);
             foreach (var g in all) foreach (var c in g.components.ToArray()) if (c.awoken && !c.destroyed) Send(c, OnDestroy);
             var parent = go.tr.parentT;
             if (parent != null) parent.children.Remove(go.tr);

@@ -57,7 +57,7 @@ namespace UnityEngine
         }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
-        static Vector3 Unscale(Vector3 v, Vector3 s)
+        internal static Vector3 Unscale(Vector3 v, Vector3 s)
         {
             return new Vector3(s.x == 0f ? 0f : v.x / s.x, s.y == 0f ? 0f : v.y / s.y, s.z == 0f ? 0f : v.z / s.z);
         }

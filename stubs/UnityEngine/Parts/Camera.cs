@@ -13,7 +13,7 @@ namespace UnityEngine
             get
             {
                 foreach (var c in FindObjectsOfType<Camera>())
-                    if (c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera") return c;
+                    if (c.enabled && c.gameObject.tag == "MainCamera") return c;
                 return null;
             }
         }

@@ -64,7 +64,7 @@ namespace UnityEngine
         {
             foreach (var c in Object.FindObjectsOfType<Collider>())
             {
-                if (!c.enabled || !c.gameObject.activeInHierarchy) continue;
+                if (!c.enabled) continue;
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 if (c.Overlaps(position, radius)) return true;
             }
