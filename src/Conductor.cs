@@ -109,8 +109,8 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
         {
             // Projects from the beat being waited on, using the current tempo. For example, with
             // trackBeatTime 10, beatCount 20 and 0.5 s per beat, index 24 plus offset 0.1 gives
-            // 12.1.
-            return trackBeatTime + (index - beatCount) * secondsPerBeat + offset;
+            // 12.1. Before the first beat, track time 0 is beat 1, as the first beat makes it.
+            return trackBeatTime + (index - Mathf.Max(beatCount, 1)) * secondsPerBeat + offset;
         }
 
         public float ResolveEventOffset(float eventOffset)
@@ -205,7 +205,7 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
         public float GetEventTime(float index, float offset)
         {
             // Same projection as for beats, using the bar count and bar length.
-            return trackBarTime + (index - barCount) * secondsPerBar + offset;
+            return trackBarTime + (index - Mathf.Max(barCount, 1)) * secondsPerBar + offset;
         }
 
         public float ResolveEventOffset(float eventOffset)

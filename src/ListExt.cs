@@ -48,7 +48,7 @@ public static class ListExt
             return list.Count - 1;
         }
 
-        if (list[0].CompareTo(item) >= 0)
+        if (list[0].CompareTo(item) > 0)
         {
             list.Insert(0, item);
             return 0;
@@ -56,9 +56,12 @@ public static class ListExt
 
         int index = list.BinarySearch(item);
         // On a miss BinarySearch returns the complement of the next larger index: ~2 is -3, and it
-        // inserts at 2. On a hit it may match any one of the equal elements.
+        // inserts at 2. On a hit it may match any one of the equal elements, so it steps past them.
         if (index < 0)
             index = ~index;
+        else
+            while (list[index].CompareTo(item) <= 0)
+                index++;
         list.Insert(index, item);
         return index;
     }
@@ -81,7 +84,7 @@ public static class ListExt
             return list.Count - 1;
         }
 
-        if (comparer.Compare(list[0], item) >= 0)
+        if (comparer.Compare(list[0], item) > 0)
         {
             list.Insert(0, item);
             return 0;
@@ -90,6 +93,9 @@ public static class ListExt
         int index = list.BinarySearch(item, comparer);
         if (index < 0)
             index = ~index;
+        else
+            while (comparer.Compare(list[index], item) <= 0)
+                index++;
         list.Insert(index, item);
         return index;
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -393,12 +394,48 @@ public class NotesTests
         Host.Run(1f);
         Add<ConductorReset>("Reset");
 
-        // Before the reset the first note would have warmed up 3 s into the track, 2 s from here.
+        // The next beat (at 1.5 s) is beat 1 again, so the first note warms up 2.5 s after it.
         Assert.True(Until(first, Note.NoteStatus.Warmup));
-        Assert.True(Time.time > 4f);
+        Assert.InRange(Time.time, 3.95f, 4.05f);
         Assert.True(Until(second, Note.NoteStatus.Miss));
         Assert.True(RunUntil(() => !second.gameObject.activeSelf));
         Assert.Equal(Note.NoteStatus.Inactive, first.status);
         Assert.DoesNotContain(Host.log, l => l.StartsWith("Error"));
+    }
+
+    [Theory]
+    [InlineData(120f)]
+    [InlineData(100f)]
+    public void NotesQueuedBeforeTheMusicGoHotOnTheirBeat(float bpm)
+    {
+        Play(bpm);
+        MakeReferee();
+        var note = MakeNote(Motor<NoteChopMotor>(), 5f);
+
+        // The one-second warmup rounds to two beats at either tempo.
+        Assert.True(Until(note, Note.NoteStatus.Warmup));
+        Assert.InRange(Conductor.currentBeat, 2.95f, 3.05f);
+    }
+
+    [Fact]
+    public void NotesDueAtTheSameTimeRunInTheOrderTheyCame()
+    {
+        Play(100f);
+        var motor = Add<NoteNullMotor>("Motor");
+        var late = MakeNote(motor, 18f);
+        var early = MakeNote(motor, 17f);
+        float[] offAt = { 0, 0 };
+
+        // The default warmup and cooldown round to no beat, so each note starts and ends at once.
+        // A frame that never returns would hang the run, so the frames run on their own thread.
+        var frames = new Thread(() =>
+        {
+            if (RunUntil(() => !early.gameObject.activeSelf, 12f)) offAt[0] = Conductor.currentBeat;
+            if (RunUntil(() => !late.gameObject.activeSelf, 2f)) offAt[1] = Conductor.currentBeat;
+        }) { IsBackground = true };
+        frames.Start();
+        Assert.True(frames.Join(TimeSpan.FromSeconds(20)));
+        Assert.InRange(offAt[0], 17f, 17.05f);
+        Assert.InRange(offAt[1], 18f, 18.05f);
     }
 }
