@@ -45,7 +45,7 @@ public class AnimStateEnabler : StateMachineBehaviour
         {
             if (warnOnMissing)
             {
-                Debug.LogWarning($"AnimStateEnabler {name} did not find label {output.name} for turning {(on ? "on" : "off")}", this);
+                Debug.LogWarning($"AnimStateEnabler {name} did not find label {output?.name} for turning {(on ? "on" : "off")}", this);
             }
         }
     }

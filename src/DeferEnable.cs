@@ -13,6 +13,7 @@ class DeferEnable : MonoBehaviour, IAction<object>
 
 	void OnEnable() {
 		// Every enable schedules a new action frames frames later.
+		fired = false;
 		Nexus.Get<Director>().DeferAction(frames, this, this);
 	}
 

@@ -33,9 +33,9 @@ public class EnableOnBeatWindow : MonoBehaviour, Conductor.IWatcher
     void OnDisable()
     {
         Nexus.If<Conductor>()?.CancelOnBeat(this);
-        // Only a target this component turned on is turned off, so cleanup on disable leaves
-        // others alone.
-        if (_on)
+        // With cleanup, only a target this component turned on is turned off, so others are left
+        // alone.
+        if (cleanup && _on)
             target.Unwrap()?.SetActive(false, this);
     }
 

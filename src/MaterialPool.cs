@@ -65,12 +65,13 @@ public class MaterialPool : MonoBehaviour
 			key = source_id;
 		}
 		var info = _library.GetValueOrDefault (key.Value);
-		if( clone != null && info.clone != clone ) {
+		if( clone != null && info != null && info.clone != clone ) {
 			Debug.LogWarningFormat( this, "{0} asked MaterialPool {1} to return a mismatched clone of {2}.", borrower, name, source );
 		}
 		// Returning twice or without borrowing only logs a warning; the count is not affected.
-		if( !info.borrowers.Remove ( borrower.GetInstanceID () ) ) {
+		if( info == null || !info.borrowers.Remove ( borrower.GetInstanceID () ) ) {
 			Debug.LogWarningFormat( this, "{0} asked MaterialPool {1} to return {2} (which is from {3}), but it was not a borrower.", borrower, name, clone, source );
+			if( info == null ) return source;
 		}
 		// The entry is dropped with the last borrower. A later Borrow makes a new clone.
 		if( info.borrowers.Count == 0 ) _library.Remove( key.Value );

@@ -195,6 +195,7 @@ public class Nexus : MonoBehaviour
         }
       }
     }
+    Destroy(gameObject);
   }
 
   void OnDestroy()

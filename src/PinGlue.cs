@@ -34,6 +34,7 @@ public class PinGlue : MonoBehaviour
             // Records the values that OnDisable restores, taken from whichever transform the glue
             // will move.
             _pin = _pin.Unwrap() ?? Pin.FindOne<Transform>(label, labelParent);
+            output = output.Unwrap() ?? transform;
             Transform current = invert ? _pin : output;
 
             if (_pin != null)

@@ -87,8 +87,8 @@ public class Randomizer : MonoBehaviour {
 
     float     sum = 0;
     // Weights are accumulated until they reach the pick; with weights 1, 3 and a pick of 2, the
-    // second target is chosen.
-    float     pick = Random.Range(0, total);
+    // second target is chosen. Without normalize the pick is taken from 0 to 1.
+    float     pick = Random.Range(0, normalize ? total : 1);
 
     int       i;
 

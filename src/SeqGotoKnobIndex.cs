@@ -15,7 +15,7 @@ public class SeqGotoKnobIndex : MonoBehaviour {
     // index.value must be a valid child index, because GetChild does not return null for an index
     // out of range.
     var state = index.value >= 0
-        ? sequencer.transform.GetChild(index.value)?.gameObject
+        ? sequencer?.transform.GetChild(index.value)?.gameObject
         : null;
     sequencer?.Goto(state, this);
   }

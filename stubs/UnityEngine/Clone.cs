@@ -111,7 +111,7 @@ namespace UnityEngine
             if (!(o is ISerializationCallbackReceiver r)) return;
             try { r.OnBeforeSerialize(); } catch (Exception e) { Debug.LogException(e, o as Object); }
         }
-        static void Deserialize(object o)
+        internal static void Deserialize(object o)
         {
             if (!(o is ISerializationCallbackReceiver r)) return;
             try { r.OnAfterDeserialize(); } catch (Exception e) { Debug.LogException(e, o as Object); }

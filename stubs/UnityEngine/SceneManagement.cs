@@ -164,6 +164,8 @@ namespace UnityEngine.SceneManagement
                 try { registered[load.index].Value?.Invoke(); }
                 catch (Exception e) { Debug.LogException(e); }
                 finally { building = outer; }
+                foreach (var root in s.roots.ToArray())
+                    foreach (var c in root.GetComponentsInChildren<ISerializationCallbackReceiver>(true)) Clone.Deserialize(c);
                 s.loaded = true;
                 load.op.done = true;
                 sceneLoaded?.Invoke(new Scene(s), load.mode);

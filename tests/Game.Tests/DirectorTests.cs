@@ -109,6 +109,22 @@ public class DirectorTests
     }
 
     [Fact]
+    public void AnUnloadedSceneNexusIsDestroyed()
+    {
+        var main = Nexus.Get<Conductor>().transform.parent;
+        Nexus late = null;
+        Part("Levels/Shared", r => late = r.AddComponent<Nexus>());
+        Level("Levels/Kitchen", new[] { "Levels/Shared" });
+        Level("Levels/Menu", new string[0]);
+        Load("Levels/Kitchen");
+        Host.Run(1f);
+        Assert.Same(main, late.transform.parent.parent);
+        Load("Levels/Menu");
+        Host.Run(1f);
+        Assert.True(late == null);
+    }
+
+    [Fact]
     public void LoadSceneSwitchesToTheLevel()
     {
         GameObject art = null, lit = null;
@@ -303,6 +319,23 @@ public class DirectorTests
         Assert.False(target.activeSelf);
         Host.Frame();
         Assert.True(target.activeSelf);
+    }
+
+    [Fact]
+    public void DeferEnableCancelsOnDisableAfterAnEarlierFiring()
+    {
+        var target = new GameObject("Target");
+        target.SetActive(false);
+        var defer = DeferEnable(target, 1, true).gameObject;
+        Host.Frame();
+        Assert.True(target.activeSelf);
+        target.SetActive(false);
+        defer.SetActive(false);
+        defer.SetActive(true);
+        defer.SetActive(false);
+        Host.Frame();
+        Host.Frame();
+        Assert.False(target.activeSelf);
     }
 
     [Fact]

@@ -106,6 +106,13 @@ public class LogicTests {
     Assert.Contains(Host.log, l => l.StartsWith("Warning: ") && l.Contains("unable to find state"));
   }
 
+  [Fact] public void SeqGotoKnobIndexWithNoSequencerDoesNothing() {
+    var k = ScriptableObject.CreateInstance<KnobInt>(); k.temporary = true;
+    var go = Go("GoK", null, false); Add<SeqGotoKnobIndex>(go, c => c.index = k);
+    Host.log.Clear(); go.SetActive(true);
+    NoExceptions();
+  }
+
   [Fact] public void AdvancesTickStepStepOnDisableRestartStop() {
     var q = Seq(out var s, 4);
     Add<SeqTick>(s[0], c => c.numFrames = 2); Add<SeqStep>(s[1]); Add<SeqStepOnDisable>(s[2]); Add<SeqRestart>(s[3]);
@@ -267,6 +274,15 @@ public class LogicTests {
     Assert.Same(p, Pin.FindParent(p2, l)); Assert.Null(Pin.FindParent(p2, l2));
   }
 
+  [Fact] public void PinGlueWithNoOutputMovesAndRestoresItself() {
+    var l = NewLabel(); var p = Pinned("P", l, Go("A")); p.transform.localPosition = new Vector3(3, 0, 0);
+    var g = Go("G", null, false); g.transform.position = new Vector3(0, 1, 0);
+    Add<PinGlue>(g, c => { c.label = l; c.resetOnDisable = true; });
+    g.SetActive(true); Host.Frame(); Assert.True(g.transform.position == new Vector3(3, 0, 0));
+    g.SetActive(false); Assert.True(g.transform.position == new Vector3(0, 1, 0));
+    NoExceptions();
+  }
+
   [Fact] public void RandomizerPicksByWeightAndCleansUp() {
     UnityEngine.Random.InitState(7);
     var a = Go("A", null, false); var b = Go("B", null, false); var r = Go("R", null, false);
@@ -278,5 +294,18 @@ public class LogicTests {
       r.SetActive(false); Assert.Equal("", On(a, b));
     }
     Assert.InRange(nb, 270, 330);
+  }
+
+  [Fact] public void RandomizerWithoutNormalizeAssumesATotalWeightOfOne() {
+    UnityEngine.Random.InitState(7);
+    var a = Go("A", null, false); var b = Go("B", null, false); var r = Go("R", null, false);
+    Add<Randomizer>(r, c => {
+      c.targets.Add(new Randomizer.RandomTarget { target = a, weight = 0.2f }); c.targets.Add(new Randomizer.RandomTarget { target = b, weight = 0.3f }); });
+    int none = 0;
+    for (int i = 0; i < 400; i++) {
+      r.SetActive(true); none += On(a, b) == "" ? 1 : 0;
+      r.SetActive(false);
+    }
+    Assert.InRange(none, 160, 240);
   }
 }

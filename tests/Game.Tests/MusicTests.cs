@@ -149,6 +149,21 @@ public class MusicTests
     }
 
     [Fact]
+    public void ABeatWindowDisabledInsideItCleansUpOnlyWhenAsked()
+    {
+        Start();
+        GameObject kept = Off(), cleaned = Off();
+        var keep = On<EnableOnBeatWindow>(e => { e.beat = 2; e.cleanup = false; e.target = kept; });
+        var clean = On<EnableOnBeatWindow>(e => { e.beat = 2; e.target = cleaned; });
+        Host.Run(1f);
+        Assert.True(kept.activeSelf && cleaned.activeSelf);
+        keep.enabled = false;
+        clean.enabled = false;
+        Assert.True(kept.activeSelf);
+        Assert.False(cleaned.activeSelf);
+    }
+
+    [Fact]
     public void AnimatorTriggersFireOnBeatBarAndCue()
     {
         UnityEngine.Random.InitState(3);

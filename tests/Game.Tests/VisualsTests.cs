@@ -169,6 +169,20 @@ public class VisualsTests
     }
 
     [Fact]
+    public void Sensors_PlacedInALoadedSceneKeepTheirCone()
+    {
+        Transform mover = At(0, 0, 0);
+        GameObject ahead = Go("ahead");
+        Host.AddScene("Levels/Walk", () => Make<ForwardMovementSensor>("fwd", null, s => { s.movementSource = mover; s.output = ahead; }));
+        UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("Levels/Walk", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        Host.Frame();
+        Host.Frame();
+        mover.position = new Vector3(0.1f, 0, 0.1f);
+        Host.Frame();
+        Assert.False(ahead.activeSelf);
+    }
+
+    [Fact]
     public void DurationSensor_RefusesToOutputToItself()
     {
         var go = new GameObject("dur");
@@ -274,6 +288,14 @@ public class VisualsTests
     }
 
     [Fact]
+    public void AnimStateEnabler_WithNoOutputOnlyWarns()
+    {
+        var anim = new GameObject("rig").AddComponent<Animator>();
+        ScriptableObject.CreateInstance<AnimStateEnabler>().OnStateEnter(anim, default, 0);
+        Logged("Warning: ", "did not find label  for turning on");
+    }
+
+    [Fact]
     public void Materials_SwapPlayAndScrollThroughPool()
     {
         Material plain = new Material(), glow = new Material();
@@ -297,6 +319,18 @@ public class VisualsTests
         Close(0f, plain.GetTextureOffset("_MainTex").x);
         water.enabled = false;
         Assert.Same(plain, shown.sharedMaterial);
+    }
+
+    [Fact]
+    public void Materials_ReturningTwiceOnlyWarns()
+    {
+        var plain = new Material();
+        var pool = Go("pool").AddComponent<MaterialPool>();
+        var fx = new GameObject("fx").AddComponent<ParticleOnEnable>();
+        var clone = pool.Borrow(fx, plain);
+        Assert.Same(plain, pool.Return(fx, plain, clone));
+        Assert.Same(plain, pool.Return(fx, plain, clone));
+        Logged("Warning: ", "but it was not a borrower");
     }
 
     [Fact]
