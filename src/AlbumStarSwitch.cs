@@ -8,17 +8,20 @@ class AlbumStarSwitch : MonoBehaviour
 {
     public Album album = null;
 
+    private GameObject _starChild;
+
     private void OnEnable()
     {
-        var starChild = GetStarChild("OnEnable");
-        if (starChild == null) return;
+        _starChild = GetStarChild("OnEnable");
+        if (_starChild == null) return;
 
-        starChild.SetActive(true, this);
+        _starChild.SetActive(true, this);
     }
 
     private void OnDisable()
     {
-        var starChild = GetStarChild("OnDisable");
+        // The child switched on at enable is switched off, even if the star count changed since.
+        var starChild = _starChild;
         if (starChild == null) return;
         
         starChild.SetActive(false, this);

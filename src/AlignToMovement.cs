@@ -57,7 +57,7 @@ public class AlignToMovement : MonoBehaviour
 					float idle = 0;
 					float curAngle = Quaternion.Angle(output.localRotation, _defaultRotation);
 
-					Vector3 localMoveDir = Quaternion.Inverse(_defaultRotation) * output.parent.InverseTransformDirection(movement);
+					Vector3 localMoveDir = Quaternion.Inverse(_defaultRotation) * (output.parent?.InverseTransformDirection(movement) ?? movement);
 					// Heading of the movement in the default frame, in degrees, from atan2 of its
 					// right and forward parts; pure rightward movement gives 90.
 					float targAngle = (movementMag >= 0.001f) ? Mathf.Rad2Deg * Mathf.Atan2(right.Dot(localMoveDir), forward.Dot(localMoveDir)) : 0;

@@ -30,7 +30,7 @@ public static class ArrayExt
 
         for (int i = 0; i < list.Length; i++)
         {
-            int rand = UnityEngine.Random.Range(0, list.Length);
+            int rand = UnityEngine.Random.Range(i, list.Length);
             T elem = list[i];
             T randElem = list[rand];
             list[i] = randElem;

@@ -70,9 +70,9 @@ public class BeatTimeline : MonoBehaviour, Conductor.IWatcher
 
         foreach (Event e in events)
         {
-            // A zero duration with no time offset becomes a flash: the target is switched on and
-            // back off in one callback.
-            bool flash = e.duration == 0 && e.timeOffset == 0;
+            // A zero duration becomes a flash: the target is switched on and back off in one
+            // callback.
+            bool flash = e.duration == 0;
 
             conductor.WatchOnBeat(this, this, currentBeat + e.beat, e.timeOffset, NewBeatOp(e.target, true, flash));
 

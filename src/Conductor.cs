@@ -27,6 +27,7 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
     public GameObject onPause;
     public GameObject onResume;
     bool _playedWhilePaused = false;
+    GameObject _playWhilePaused;
 
     private GameObject _currentPlay;
 
@@ -302,8 +303,9 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
     {
         if (_paused)
         {
-            // Play requested while paused is deferred; Resume replays the current play object.
+            // Play requested while paused is deferred; Resume plays the object requested.
             _playedWhilePaused = true;
+            _playWhilePaused = newPlayObj;
         }
         else
         {
@@ -533,7 +535,7 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
         if (_playedWhilePaused)
         {
             _playedWhilePaused = false;
-            Play(_currentPlay);
+            Play(_playWhilePaused);
         }
     }
 
@@ -696,7 +698,7 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
      */
     public static float TimeToBar(float bar)
     {
-        return beatCount > 0 ? (bar - currentBar) * secondsPerBar : float.PositiveInfinity;
+        return barCount > 0 ? (bar - currentBar) * secondsPerBar : float.PositiveInfinity;
     }
 
     /**

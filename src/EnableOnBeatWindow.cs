@@ -25,9 +25,9 @@ public class EnableOnBeatWindow : MonoBehaviour, Conductor.IWatcher
         // If the start time can't be scheduled the target is switched on now, and likewise off if
         // the end can't.
         if (!c.WatchOnBeat(this, this, Conductor.currentBeat + beat, -window, startWindowToken))
-            target.Unwrap()?.SetActive(true, this);
+            target.Unwrap()?.SetActive(_on = true, this);
         if (!c.WatchOnBeat(this, this, Conductor.currentBeat + beat, +window, endWindowToken))
-            target.Unwrap()?.SetActive(false, this);
+            target.Unwrap()?.SetActive(_on = false, this);
     }
 
     void OnDisable()

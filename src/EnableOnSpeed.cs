@@ -39,8 +39,8 @@ public class EnableOnSpeed : MonoBehaviour {
     Vector3 position = transform.position;
 
     // A frame without movement is skipped and remembered, so the next step is taken to span two
-    // frames.
-    if (position == _lastPosition) {
+    // frames; a second still frame in a row is measured, as standing still.
+    if (position == _lastPosition && !_missed) {
       _missed = true;
 
       return;
@@ -59,7 +59,7 @@ public class EnableOnSpeed : MonoBehaviour {
       target.SetActive(!invert, this);
       if (!invert && flash) target.SetActive(false, this);
     } else if (speedSq < speed && _lastSpeed < speed) {
-      target.SetActive(invert);
+      target.SetActive(invert, this);
       if (invert && flash) target.SetActive(false, this);
     }
 

@@ -54,7 +54,8 @@ public class ForwardMovementSensor : MonoBehaviour, ISerializationCallbackReceiv
       // Note that _lastPos is updated after the velocity calc. One drawback
       // of this approach is that we don't detect forward movement through
       // rotation.
-      Vector3 velocity = (p - _lastPos) / dt;
+      // While time stands still (dt 0) there is no velocity to read.
+      Vector3 velocity = dt > 0 ? (p - _lastPos) / dt : Vector3.zero;
 
       // A zero velocity has no direction. With filterIdle set, the output keeps its last value
       // instead of being recomputed.

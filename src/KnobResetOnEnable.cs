@@ -12,7 +12,7 @@ public class KnobResetOnEnable: MonoBehaviour
   void OnEnable()
   {
     if (knob != null)
-      knob.Reset();
+      knob.Clear();
     else
       KnobKey.ClearAll();
   }

@@ -124,7 +124,7 @@ public static class ListExt
 
         for (int i = 0; i < list.Count; i++)
         {
-            int rand = UnityEngine.Random.Range(0, list.Count);
+            int rand = UnityEngine.Random.Range(i, list.Count);
             T elem = list[i];
             T randElem = list[rand];
             list[i] = randElem;

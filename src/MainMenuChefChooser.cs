@@ -42,10 +42,10 @@ public class MainMenuChefChooser : MonoBehaviour {
             // Otherwise, capture a new level and start fresh.
             _level = levelSelector.currentLevelIndex;
             _startTime = dir.now;
+            _couldPlay = levelSelector.canPlay;
+            _actualSong = levelSelector.GetLevel(_level.Value);
         }
 
-        _couldPlay = levelSelector.canPlay;
-        _actualSong = levelSelector.GetLevel(_level.Value);
         // Play stays off while the chooser animates; the real song and the earlier canPlay value
         // are restored when the run finishes.
         levelSelector.canPlay = false;

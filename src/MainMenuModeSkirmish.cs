@@ -143,6 +143,7 @@ public class MainMenuModeSkirmish : MonoBehaviour, Sequencer.IWatcher
 
 			if (record == null)
 			{
+				score.SetScore(null, null);
 				return;
 			}
 

@@ -121,6 +121,7 @@ public class MeleeWeaponTrail : MonoBehaviour
 	private void OnDestroy()
 	{
 		if (_o != null) Destroy(_o);
+		Destroy(_trailMesh);
 	}
 
 	private List<Vector3> newVertices = new List<Vector3>();
@@ -317,8 +318,8 @@ public class MeleeWeaponTrail : MonoBehaviour
 			newUV.Add(new Vector2(texIdxCoord, 1));
 
 			// Even vertices lie on the base and odd ones on the tip. Each pair joins the previous
-			// pair with two triangles.
-			if (i > 0) // only build indices once both verts are ready
+			// pair with two triangles, unless the line breaks after the previous point.
+			if (i > 0 && !points[i - 1].lineBreak) // only build indices once both verts are ready
 			{
 				newTriangles.Add(i * 2 - 2);
 				newTriangles.Add(i * 2 - 1);

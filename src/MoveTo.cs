@@ -18,14 +18,14 @@ public class MoveTo : MonoBehaviour
 	[ContextMenu("Snap")]
 	public void Snap()
 	{
-		// With a source, world position and rotation are copied and saved; otherwise only position
-		// changes, local or world by the local flag.
+		// With a source, world position and rotation are saved and copied as its flags allow;
+		// otherwise only position changes, local or world by the local flag.
 		Transform t = target.Unwrap() ?? transform;
 		if (source != null) {
 			originalPos = t.position;
 			originalRotation = t.rotation;
-			t.position = source.position;
-			t.rotation = source.rotation;
+			if (sourcePosition) t.position = source.position;
+			if (sourceRotation) t.rotation = source.rotation;
 		}
 		else if (local) {
 			originalPos = t.localPosition;
@@ -43,16 +43,17 @@ public class MoveTo : MonoBehaviour
 	}
 
 	void OnDisable() {
-		if (restore && target != null) {
+		Transform t = target.Unwrap() ?? transform;
+		if (restore) {
 			// Restore takes the same branch as Snap, so source and local should not change while
 			// enabled.
 			if (source != null) {
-				target.position = originalPos;
-				target.rotation = originalRotation;
+				if (sourcePosition) t.position = originalPos;
+				if (sourceRotation) t.rotation = originalRotation;
 			} else if (local)
-				target.localPosition = originalPos;
+				t.localPosition = originalPos;
 			else
-				target.position = originalPos;
+				t.position = originalPos;
 		}
 	}
 }

@@ -38,8 +38,7 @@ public class Nexus : MonoBehaviour
     T ret = Client<T>.self;
     if(ret) return ret;
     ret = LookupClient<T>();
-    // ReferenceEquals is used so that only a missing entry creates a new client; a destroyed one
-    // that is still registered is returned as it is.
+    // A missing entry, or a destroyed one that is still registered, creates a new client.
     if(ReferenceEquals(ret, null)) ret = Client<T>.New();
     return ret;
   }
@@ -60,7 +59,7 @@ public class Nexus : MonoBehaviour
     // property, which would otherwise create a new Nexus while shutting down.
     return isDestroyed
       ? null
-      : instance._clients.GetValueOrDefault(typeof(T)) as T
+      : (instance._clients.GetValueOrDefault(typeof(T)) as T).Unwrap()
       ;
   }
 

@@ -71,12 +71,13 @@ public class NoteAvoidMotor : NoteBaseMotor
 
     void StartNote(Note note)
     {
+        // A note started already, and queued again by a tempo change or reset, keeps its parts.
+        if (items.ContainsKey(note)) return;
         // The item spawns at startPoint but is parented under the note, and stays inactive until
         // its note and duration are set.
         var projectile = PrefabPool.Spawn<NoteProjectile>(food.Random(), this, note.transform, startPoint.position, startPoint.rotation, false);
         projectile.note = note;
         projectile.duration = adjWarmupTime;
-        // Add throws if the note is started twice before EndNote removes it.
         items.Add(note, projectile);
         projectile.gameObject.SetActive(true, this);
         var thing = PrefabPool.Spawn<NoteIndicator>(indicator, this, note.transform, note.transform.position, note.transform.rotation, false);

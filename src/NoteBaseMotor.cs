@@ -143,7 +143,9 @@ public class NoteBaseMotor : MonoBehaviour, Conductor.IWatcher
 
     void Conductor.IWatcher.Beat(object token)
     {
-        (token as Token).Notify(this);
+        // Steps still queued for a note that was forgotten since are dropped.
+        if (notes.ContainsKey((token as Token).note.GetInstanceID()))
+            (token as Token).Notify(this);
     }
 
     void Conductor.IWatcher.Bar(object token)

@@ -69,6 +69,8 @@ public class NoteChopMotor : NoteBaseMotor
 
     void StartNote(Note note)
     {
+        // A note started already, and queued again by a tempo change or reset, keeps its parts.
+        if (items.ContainsKey(note)) return;
         // The item is parented under the note but starts at startPoint, inactive until configured.
         var projectile = PrefabPool.Spawn<NoteProjectile>(food.Random(), this, note.transform, startPoint.position, startPoint.rotation, false);
         projectile.note = note;

@@ -56,6 +56,8 @@ public class NoteCookMotor : NoteBaseMotor
     /// </summary>
     void StartNote(Note note)
     {
+        // A note started already, and queued again by a tempo change or reset, keeps its parts.
+        if (indicators.ContainsKey(note)) return;
         var thing = PrefabPool.Spawn<NoteIndicator>(indicator, this, note.transform, note.transform.position, note.transform.rotation, false);
         thing.note = note;
         indicators.Add(note, thing);

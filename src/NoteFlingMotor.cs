@@ -89,6 +89,8 @@ public class NoteFlingMotor : NoteBaseMotor
 
     void StartNote(Note note)
     {
+        // A note started already, and queued again by a tempo change or reset, keeps its parts.
+        if (items.ContainsKey(note)) return;
         var projectile = PrefabPool.Spawn<NoteProjectile>(food.Random(), this, note.transform, startPoint.position, startPoint.rotation, false);
         projectile.note = note;
         projectile.duration = adjWarmupTime;

@@ -61,9 +61,10 @@ public class NoteGrabMotor : NoteBaseMotor {
     public override void NoteStatusChanged(Note note) => indicators.GetValueOrDefault(note)?.NoteStatusChanged();
 
     void StartNote(Note note) {
+        // A note started already, and queued again by a tempo change or reset, keeps its parts.
+        if (indicators.ContainsKey(note)) return;
         var newIndicator = PrefabPool.Spawn(indicator, this, note.transform, note.transform.position, note.transform.rotation, false);
         newIndicator.note = note;
-        // Add throws if the same note is started twice without an EndNote in between.
         indicators.Add(note, newIndicator);
         newIndicator.gameObject.SetActive(true, this);
 

@@ -83,6 +83,8 @@ public class NotePrefabMotor : NoteBaseMotor, EnableSyncProbe.IWatcher {
     Transform _cacheSpawnRootSocket;
 
     void StartNote(Note note) {
+        // A note started already, and queued again by a tempo change or reset, keeps its parts.
+        if (_prefabs.ContainsKey(note)) return;
         var s = spawnRoot.Unwrap() ?? transform;
 
         if (!!spawnRootSocketLabel) {
@@ -96,7 +98,6 @@ public class NotePrefabMotor : NoteBaseMotor, EnableSyncProbe.IWatcher {
 
         var newPrefab = PrefabPool.Spawn(prefab, this, s, s.position, s.rotation, false);
 
-        // Add throws on a duplicate note, so each note must be ended before it is started again.
         _prefabs.Add(note, newPrefab);
 
         // Tags the pooled instance so components inside the prefab can find their note.

@@ -81,7 +81,7 @@ public class NotifyList<T,O>: IEnumerable<NotifyList<T,O>.Info>
     void IEnumerator.Reset()
     {}
     object IEnumerator.Current
-      {get {return _inner.Current.notify;}}
+      {get {return Current;}}
     
     public static Enumerator New(NotifyList<T,O> parent)
     {

@@ -50,7 +50,8 @@ internal class PeriodicEventScheduler<Watcher,Time> where Time: IComparable<Time
     pulse.timeOffset = timeOffset;
     pulse.token = token;
 
-    // One pulse per owner: a second call replaces the map entry.
+    // One pulse per owner: a second call cancels the owner's earlier pulse and replaces it.
+    CancelPulseOnEvent(owner);
     _eventPulses[pulse.ownerId] = pulse;
 
     EnqueueEventPulse(pulse);
@@ -110,11 +111,12 @@ internal class PeriodicEventScheduler<Watcher,Time> where Time: IComparable<Time
         }
         
         // The pulse schedules its next occurrence only after firing, so a pulse fires at most once
-        // per RunEvents pass for each queued event.
-        if (next.pulse != null)
+        // per RunEvents pass for each queued event. One cancelled or queued again while firing is
+        // left alone.
+        if (next.pulse != null && next.pulse.revision == next.pulseRevision)
           EnqueueEventPulse(next.pulse);
       }
-      else if (next.pulse != null)
+      else if (next.pulse != null && next.pulse.revision == next.pulseRevision)
       {
         _eventPulses.Remove(next.ownerId);
         _eventPulseTrash.Add(next.pulse);

@@ -39,8 +39,8 @@ public class Periphery: MonoBehaviour
 		float sinDot = Mathf.Abs(dot);
 
 		// Inside half the field of view the note is visible; with 45 degrees, that is |dot| <
-		// sin(22.5°) ≈ 0.383.
-		if (sinDot < _fovSin)
+		// sin(22.5°) ≈ 0.383 in front of the camera.
+		if (sinDot < _fovSin && Vector3.Dot(transform.forward, position - transform.position) > 0)
 		{
 			return;
 		}

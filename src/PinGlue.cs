@@ -8,6 +8,7 @@ public class PinGlue : MonoBehaviour
     public Transform output;
 
     private Transform _pin;
+    private Transform _recorded;
     private Vector3 _originalPos;
     private Quaternion _originalRot;
 
@@ -35,12 +36,12 @@ public class PinGlue : MonoBehaviour
             // will move.
             _pin = _pin.Unwrap() ?? Pin.FindOne<Transform>(label, labelParent);
             output = output.Unwrap() ?? transform;
-            Transform current = invert ? _pin : output;
+            _recorded = invert ? _pin : output;
 
-            if (_pin != null)
+            if (_recorded != null)
             {
-                _originalPos = current.localPosition;
-                _originalRot = current.localRotation;
+                _originalPos = _recorded.localPosition;
+                _originalRot = _recorded.localRotation;
             }
         }
 
@@ -51,7 +52,8 @@ public class PinGlue : MonoBehaviour
     {
         if (resetOnDisable)
         {
-            Transform current = invert ? _pin : output;
+            // Only the transform whose values were recorded is put back.
+            Transform current = _recorded;
 
             if (current != null)
             {
@@ -75,15 +77,15 @@ public class PinGlue : MonoBehaviour
 
             Transform current = invert ? _pin : output;
             Transform target = invert ? output : _pin;
-            // With no parent, target's own transform is used as the frame for its local position.
-            Transform tp = target.parent ?? target;
+            // With no parent, target's local position is already in world space.
+            Transform tp = target.parent;
 
             if (position)
             {
                 // The scale shrinks the target's local offset toward its parent's origin, so 0
                 // puts current on the parent and 0.5 halfway; the point is then taken back to
                 // world space.
-                current.position = tp.TransformPoint(target.localPosition * positionScale);
+                current.position = tp != null ? tp.TransformPoint(target.localPosition * positionScale) : target.localPosition * positionScale;
             }
             if (rotation)
             {

@@ -283,8 +283,8 @@ public class Referee : Nexus.Client<Referee>, Badge.IProgressWatcher
 
 	private void PushScore ()
 	{
-		// A score of zero leaves the label showing whatever it held before.
-		if( score > 0f ) {
+		// A reset score of zero is shown too.
+		if( score >= 0f ) {
 			string s = Mathf.RoundToInt( score ).ToString ();
 			foreach( var p in Pin.Find(scoreLabel) ) {
 				var txt = p.GetComponent<TypogenicText>();

@@ -15,9 +15,9 @@ public class RefereeHit : MonoBehaviour
 		var referee = Nexus.If<Referee>();
 		// A negative score field falls back to the referee's HitScore. The score is applied each
 		// time this object is enabled.
-		var add = score < 0 ? referee.HitScore : score;
+		var add = score < 0 ? (referee?.HitScore ?? 0) : score;
 		// The note is taken from the nearest NoteRef found walking the lineage; it may be null.
 		var note = Walk.Lineage<NoteRef>(gameObject).FirstOrDefault()?.note;
-		referee.ScoreHit( note, add, multiplier, chain );
+		referee?.ScoreHit( note, add, multiplier, chain );
 	}
 }

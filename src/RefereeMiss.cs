@@ -9,6 +9,6 @@ public class RefereeMiss : MonoBehaviour
 
 		var referee = Nexus.If<Referee>();
 		// A miss is scored each time this object is enabled.
-		referee.ScoreMiss( note );
+		referee?.ScoreMiss( note );
 	}
 }

@@ -78,25 +78,23 @@ public class Timeline : MonoBehaviour {
 
 	        // Reconstruct the edges of the timeline.
 	        foreach (Event e in events) {
-	            _todo.Add(new EventEdge() {
+	            _todo.AddSorted(new EventEdge() {
 	                target = e.target,
 	                time = e.time,
 	                on = true
-	            });
+	            }, _sortEdgesByTime);
 
 	            // A negative duration adds no off edge, so the target stays on. Zero adds an off
-	            // edge at the same time as the on edge, and the stable order of a tie is not
-	            // guaranteed by List.Sort.
+	            // edge at the same time as the on edge, after it, since AddSorted keeps ties in the
+	            // order they were added.
 	            if (e.duration >= 0) {
-    	            _todo.Add(new EventEdge() {
+    	            _todo.AddSorted(new EventEdge() {
     	                target = e.target,
     	                time = e.time + e.duration,
     	                on = false
-    	            });
+    	            }, _sortEdgesByTime);
 	            }
 	        }
-
-	        _todo.Sort(_sortEdgesByTime);
 	    }
 
         // Shifts the start so elapsed time carries over. Example: started at 10, disabled at 14,

@@ -44,7 +44,9 @@ public class UIBackground : MonoBehaviour, IAction<object>
 		// The z of the size is 1 for TextMesh and -1 otherwise.
 		size = r.bounds.size.xy_(tm ? 1.0f : -1.0f);
 		fgXf.rotation = rot;
-		size = fgXf.TransformVector(size) + fgXf.right * Mathf.Sign(fgXf.localScale.x) * (cutGutter.x + cutGutter.z) +
+		// The bounds already hold the scale, so only its signs (and the z scale) are applied here.
+		size = fgXf.rotation * Vector3.Scale(size, new Vector3(Mathf.Sign(fgXf.localScale.x), Mathf.Sign(fgXf.localScale.y), fgXf.localScale.z)) +
+			fgXf.right * Mathf.Sign(fgXf.localScale.x) * (cutGutter.x + cutGutter.z) +
 			fgXf.up * Mathf.Sign(fgXf.localScale.y) * (cutGutter.y + cutGutter.w);
 		
 		Transform bgXf = background.Unwrap() ?? transform;

@@ -14,11 +14,12 @@ public class VelocityTracker : MonoBehaviour {
 
   /// <summary>
   /// Velocity is only recomputed on frames where the object moved. When it stops, the field keeps
-  /// the last nonzero value. Over a stall, the time span includes the frames spent standing still.
+  /// the last nonzero value. Over a stall, the time span includes the frames spent standing still;
+  /// a move while time stands still waits for time to pass.
   /// </summary>
   void Update() {
     var currentPos = transform.position;
-    if (currentPos != _lastPos) {
+    if (currentPos != _lastPos && Time.time > _lastTime) {
       velocity = (currentPos - _lastPos) / (Time.time - _lastTime);
       _lastPos = currentPos;
       _lastTime = Time.time;

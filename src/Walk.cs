@@ -210,8 +210,8 @@ public static partial class Walk
       {
 		    component = root.GetChild(child).GetComponent<T>();
         // Children lacking the component are skipped, so a call can pass over many children before
-        // it returns true.
-        if(component != null)
+        // it returns true. Unity's null check also skips the editor's stand-in for a missing one.
+        if(component as UnityEngine.Object)
         {
           return true;
         }

@@ -109,6 +109,16 @@ public class DirectorTests
     }
 
     [Fact]
+    public void ADestroyedClientIsMadeAnew()
+    {
+        UnityEngine.Object.DestroyImmediate(Nexus.Get<Conductor>().gameObject);
+        Assert.Null(Nexus.If<Conductor>());
+        var again = Nexus.Get<Conductor>();
+        Assert.True(again != null);
+        Assert.Same(again, Nexus.If<Conductor>());
+    }
+
+    [Fact]
     public void AnUnloadedSceneNexusIsDestroyed()
     {
         var main = Nexus.Get<Conductor>().transform.parent;

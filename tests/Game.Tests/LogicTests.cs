@@ -255,6 +255,9 @@ public class LogicTests {
     Move(1); Assert.True(t.activeSelf);
     Move(0.1f); Assert.True(t.activeSelf);
     Move(0.1f); Assert.False(t.activeSelf);
+    Move(1); Assert.True(t.activeSelf);
+    for (int i = 0; i < 4; i++) Move(0);
+    Assert.False(t.activeSelf);
   }
 
   [Fact] public void PinGlueAndFinders() {
@@ -279,6 +282,16 @@ public class LogicTests {
     var g = Go("G", null, false); g.transform.position = new Vector3(0, 1, 0);
     Add<PinGlue>(g, c => { c.label = l; c.resetOnDisable = true; });
     g.SetActive(true); Host.Frame(); Assert.True(g.transform.position == new Vector3(3, 0, 0));
+    g.SetActive(false); Assert.True(g.transform.position == new Vector3(0, 1, 0));
+    NoExceptions();
+  }
+
+  [Fact] public void PinGlueRestoresWhatItMovedAndTakesARootPinInWorldSpace() {
+    var l = NewLabel(); var g = Go("G", null, false); g.transform.position = new Vector3(0, 1, 0);
+    Add<PinGlue>(g, c => { c.label = l; c.resetOnDisable = true; });
+    g.SetActive(true); Host.Frame(); Assert.True(g.transform.position == new Vector3(0, 1, 0));
+    var p = Pinned("P", l); p.transform.position = new Vector3(3, 0, 0);
+    Host.Frame(); Assert.True(g.transform.position == new Vector3(3, 0, 0));
     g.SetActive(false); Assert.True(g.transform.position == new Vector3(0, 1, 0));
     NoExceptions();
   }

@@ -238,6 +238,10 @@ public class MenuTests
         Assert.NotEqual("Lock,IconA(Clone)", Kids(Slot(sel, 0)));
         Assert.True(Slot(sel, 0).GetChild(1).GetChild(0).gameObject.activeSelf);
 
+        // Switched off and on again mid-run, it still ends on the real song.
+        Host.Run(0.5f);
+        chooser.gameObject.SetActive(false);
+        chooser.gameObject.SetActive(true);
         Host.Run(3);
         Assert.False(chooser.gameObject.activeSelf);
         Assert.True(chooser.tick.GetComponent<Flashes>().count > 2);
@@ -422,7 +426,7 @@ public class MenuTests
         var typo = text.AddComponent<TypogenicText>();
         text.transform.position = new Vector3(1, 2, 3);
         var back = Go("Backdrop").transform;
-        Add<UIBackground>(Go("UI"), u => { u.foreground = text; u.background = back; u.gutter = new Vector4(0.5f, 0.25f, 0.5f, 0.25f); });
+        var ui = Add<UIBackground>(Go("UI"), u => { u.foreground = text; u.background = back; u.gutter = new Vector4(0.5f, 0.25f, 0.5f, 0.25f); });
 
         Assert.Equal((2f, 1.5f), (back.localScale.x, back.localScale.y));
         Near(new Vector3(1, 2, 2.99f), back.position);
@@ -435,5 +439,9 @@ public class MenuTests
         text.transform.position = new Vector3(9, 9, 9);
         Host.Run(0.1f);
         Near(new Vector3(0, 0, 4.99f), back.position);
+
+        text.transform.localScale = new Vector3(2, 2, 1);
+        ui.Refresh();
+        Assert.Equal((3f, 2.5f), (back.localScale.x, back.localScale.y));
     }
 }

@@ -149,6 +149,51 @@ public class MusicTests
     }
 
     [Fact]
+    public void EventsOfNoDurationToggleAtOnceInBothTimelines()
+    {
+        Start();
+        var flashed = Off();
+        var flashes = flashed.AddComponent<SavedDataTests.EnableCounter>();
+        On<BeatTimeline>(t => t.events = new[] { new BeatTimeline.Event { target = flashed, beat = 1, timeOffset = 0.1f } });
+        var targets = Enumerable.Range(0, 9).Select(i => Off()).ToArray();
+        On<Timeline>(t => { t.cleanup = false; t.events = targets.Select(g => new Timeline.Event { target = g, time = 0.5f }).ToArray(); });
+        Host.Run(1f);
+        Assert.Equal(1, flashes.enables);
+        Assert.False(flashed.activeSelf);
+        Assert.DoesNotContain(targets, g => g.activeSelf);
+    }
+
+    [Fact]
+    public void PulsesCancelledWhileFiringReplacedOrOutlivedStayStopped()
+    {
+        Start();
+        GameObject selfStopped = Off(), replaced = Off(), outlived = Off();
+        var stopper = On<EnableOnBeat>(e => e.target = selfStopped);
+        var enabler = selfStopped.AddComponent<Enabler>();
+        (enabler.invert, enabler.whenDisabled) = (true, false);
+        enabler.objects.Add(stopper.gameObject);
+        var twice = On<EnableOnBeat>(e => e.target = replaced);
+        _conductor.PulseOnBeat(twice, twice, 1, 0);
+        twice.enabled = false;
+        var gone = On<EnableOnBeat>(e => { e.beatOffset = 2; e.target = outlived; });
+        gone.enabled = false;
+        UnityEngine.Object.DestroyImmediate(gone.gameObject);
+        Host.Run(0.6f);
+        Assert.True(selfStopped.activeSelf);
+        Assert.False(stopper.gameObject.activeSelf);
+        selfStopped.SetActive(false);
+        Host.Run(0.6f);
+        Assert.False(selfStopped.activeSelf || replaced.activeSelf || outlived.activeSelf);
+
+        // Pulses made later each get one of their own.
+        var later = new[] { Off(), Off(), Off() };
+        foreach (var target in later)
+            On<EnableOnBeat>(e => e.target = target);
+        Host.Run(0.6f);
+        Assert.All(later, target => Assert.True(target.activeSelf));
+    }
+
+    [Fact]
     public void ABeatWindowDisabledInsideItCleansUpOnlyWhenAsked()
     {
         Start();
@@ -332,12 +377,16 @@ public class MusicTests
         On<ConductorStop>();
         Host.Frame();
         On<ConductorPause>();
-        On<ConductorPlay>(p => p.playLabel = _play);
-        Assert.False(_music.activeSelf);
+        var next = ScriptableObject.CreateInstance<Label>();
+        var nextMusic = Build("Next", go => { go.AddComponent<AkEvent>().eventID = (int)Song; go.AddComponent<Pin>().label = next; });
+        nextMusic.SetActive(false);
+        On<ConductorPlay>(p => p.playLabel = next);
+        Assert.False(nextMusic.activeSelf);
         Assert.Single(AkHost.posted);
         _conductor.Resume();
-        Assert.True(_music.activeSelf && Conductor.isPlaying);
-        Assert.Equal(2, AkHost.posted.Count);
+        Assert.True(nextMusic.activeSelf && Conductor.isPlaying);
+        Assert.False(_music.activeSelf);
+        Assert.Same(nextMusic, AkHost.posted[1].gameObject);
 
         Host.Run(1f);
         int beats = Conductor.beatCount;
@@ -346,7 +395,7 @@ public class MusicTests
         On<ConductorStop>();
         _conductor.Resume();
         Host.Run(0.5f);
-        Assert.True(_music.activeSelf && AkHost.IsPlaying(Song, _music));
+        Assert.True(nextMusic.activeSelf && AkHost.IsPlaying(Song, nextMusic));
         Assert.Equal(beats + 1, Conductor.beatCount);
     }
 

@@ -403,6 +403,25 @@ public class NotesTests
         Assert.DoesNotContain(Host.log, l => l.StartsWith("Error"));
     }
 
+    [Fact]
+    public void NotesStartOnceAndForgottenNotesStayOff()
+    {
+        Play();
+        MakeReferee();
+        var chop = Motor<NoteChopMotor>();
+        var dropped = MakeNote(chop, 4f);
+        dropped.gameObject.SetActive(false);
+        var warm = new[] { MakeNote(chop, 5f), MakeNote(Motor<NoteAvoidMotor>(), 5f), MakeNote(Motor<NoteCookMotor>(), 5f), MakeNote(Motor<NoteGrabMotor>(), 5f) };
+        Assert.True(Until(warm[0], Note.NoteStatus.Warmup));
+        Assert.False(dropped.gameObject.activeSelf);
+
+        // After the reset, beat 3 (when the warmup starts) comes again while the notes still warm up.
+        Add<ConductorReset>("Reset");
+        Assert.True(RunUntil(() => Conductor.beatCount == 4));
+        Assert.DoesNotContain(Host.log, l => l.StartsWith("Error"));
+        Assert.All(warm, n => Assert.Single(n.GetComponentsInChildren<NoteIndicator>(true)));
+    }
+
     [Theory]
     [InlineData(120f)]
     [InlineData(100f)]

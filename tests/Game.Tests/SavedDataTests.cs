@@ -166,9 +166,13 @@ public class SavedDataTests
         Assert.True(flag.value);
         setter.SetActive(false);
         Assert.False(flag.value);
-        PlayerPrefs.SetInt("toggle", 1);
+        flag.value = true;
+        var counter = new GameObject("Watcher").AddComponent<KnobCounter>();
+        flag.AddSync(counter);
         Place<KnobResetOnEnable>(r => r.knob = flag);
-        Assert.True(flag.value);
+        Assert.False(flag.value);
+        Assert.False(PlayerPrefs.HasKey("toggle"));
+        Assert.Equal(2, counter.deltas);
 
         var json = Knob<KnobJson>("json");
         set.knob = json;
@@ -281,8 +285,11 @@ public class SavedDataTests
         Assert.Equal(Album.FinishState.Won, album.finished);
         Assert.True(stars[0].activeSelf);
 
+        // The stars change while the switch is on: the child it switched on goes off.
         album.tracks = Enumerable.Range(0, 7).Select(i => new Album.Track { song = catalog.songs[0].name, record = new SongRecord.Level { rating = 3 } }).ToArray();
         sw.SetActive(false);
+        Assert.False(stars[0].activeSelf);
+        sw.SetActive(true);
         Assert.Contains(Host.log, l => l.StartsWith("Error: Unable to process") && l.Contains("Not enough children"));
     }
 

@@ -69,13 +69,16 @@ public class VisualsTests
         var root = Pinned(label, null);
         var rider = Make<AlignToMovement>("rider", root.transform, a => a.rootParent = label);
         var wheel = Make<AlignToMovement>("wheel", Go("car").transform, a => a.localUp = true);
+        var rootWheel = Make<AlignToMovement>("rootWheel", null, a => a.localUp = true);
         Host.Frame();
         root.transform.position = new Vector3(1, 0, 0);
         rider.transform.localPosition = new Vector3(0, 0, 0.1f);
         wheel.transform.localPosition = new Vector3(0.1f, 0, 0);
+        rootWheel.transform.position = new Vector3(0.1f, 0, 0);
         Host.Frame();
         Near(Vector3.forward, rider.transform.forward);
         Near(Vector3.right, wheel.transform.forward);
+        Near(Vector3.right, rootWheel.transform.forward);
     }
 
     [Fact]
@@ -131,6 +134,42 @@ public class VisualsTests
         Near(Vector3.zero, thing.localPosition);
         Near(Vector3.one, thing.localScale);
         Assert.Same(home, rider.parent);
+    }
+
+    [Fact]
+    public void Pose_MoveToWithoutATargetMovesItselfAndCopiesWhatTheSourceFlagsAllow()
+    {
+        var self = Make<MoveTo>("self", null, m => m.newPos = new Vector3(1, 0, 0));
+        Near(new Vector3(1, 0, 0), self.transform.position);
+        self.enabled = false;
+        Near(Vector3.zero, self.transform.position);
+
+        var source = At(0, 5, 0);
+        source.rotation = Quaternion.Euler(0, 90, 0);
+        var thing = At(0, 0, 0);
+        var copy = Make<MoveTo>("copy", null, m => { m.target = thing; m.source = source; m.sourceRotation = false; });
+        Near(new Vector3(0, 5, 0), thing.position);
+        Near(Vector3.forward, thing.forward);
+        copy.enabled = false;
+        Near(Vector3.zero, thing.position);
+    }
+
+    [Fact]
+    public void Sensors_HoldTheirReadingWhileTimeStandsStill()
+    {
+        Transform mover = At(0, 0, 0);
+        GameObject ahead = Go("ahead");
+        Loaded(Make<ForwardMovementSensor>("fwd", null, s => { s.movementSource = mover; s.output = ahead; }));
+        var v = new GameObject("v").AddComponent<VelocityTracker>();
+        Host.Frame();
+        mover.position = new Vector3(0, 0, 0.1f);
+        v.transform.position = new Vector3(0, 0.1f, 0);
+        Host.Frame();
+        Assert.True(ahead.activeSelf);
+        v.transform.position = new Vector3(0, 0.2f, 0);
+        Host.Frame(0f);
+        Assert.True(ahead.activeSelf);
+        Near(new Vector3(0, 6, 0), v.velocity, 0.01f);
     }
 
     [Fact]
@@ -445,5 +484,26 @@ public class VisualsTests
         trail.Emit = false;
         Host.Run(1.1f);
         Assert.True(trail == null && ribbon == null);
+    }
+
+    [Fact]
+    public void Trails_ABreakInEmissionBreaksTheRibbon()
+    {
+        var trail = Make<MeleeWeaponTrail>("blade", null, t =>
+        {
+            Set(t, "_base", At(0, 0, 0, t.transform)); Set(t, "_tip", At(0, 1, 0, t.transform));
+            Set(t, "_colorOverTime", new Gradient()); Set(t, "_minSpeed", 0f);
+        });
+        var ribbon = Object.FindObjectOfType<MeshFilter>();
+        void MoveTo(float x, float z) { trail.transform.position = new Vector3(x, 0, z); Host.Frame(); }
+        MoveTo(0.2f, 0);
+        MoveTo(0.4f, 0);
+        trail.Emit = false;
+        Host.Frame();
+        trail.Emit = true;
+        MoveTo(0.4f, 0.5f);
+        MoveTo(0.4f, 1f);
+        Assert.Equal(8, ribbon.sharedMesh.vertices.Length);
+        Assert.Equal(new[] { 0, 1, 2, 3, 2, 1, 4, 5, 6, 7, 6, 5 }, ribbon.sharedMesh.triangles);
     }
 }
