@@ -41,19 +41,19 @@ public class Album : MonoBehaviour, IAsJS<Album>
             if ((tracks?.Length ?? 0) == 0)
                 Load();
 
-            int numRating = 0;
+            int totalRating = 0;
             foreach (var t in tracks)
             {
                 // Negative ratings add nothing.
-                numRating += Mathf.Max(t.record.rating, 0);
+                totalRating += Mathf.Max(t.record.rating, 0);
             }
             
             // Example: seven tracks rated 2 each sum to 14, which gives 3 stars. A sum of 21 or
             // more gives 4.
-            if (numRating == 0) return 0;
-            if (numRating < 7) return 1;
-            if (numRating < 14) return 2;
-            if (numRating <= 20) return 3;
+            if (totalRating == 0) return 0;
+            if (totalRating < 7) return 1;
+            if (totalRating < 14) return 2;
+            if (totalRating <= 20) return 3;
             return 4;
         }
     }

@@ -32,8 +32,8 @@ public class AnimResetOnEnable : MonoBehaviour
 		// Rebind returns it to its default bound state.
 		if (!target.IsDestroyed())
 		{
-			var comp = target.Unwrap() ?? GetComponent<Animator>();
-			comp.Rebind();
+			var animator = target.Unwrap() ?? GetComponent<Animator>();
+			animator.Rebind();
 		}
 	}
 }

@@ -6,35 +6,35 @@ public static class ArrayExt
     /// Null or empty arrays yield default(T); the int Range excludes its upper bound, so rand stays
     /// within 0..Length-1.
     /// </summary>
-    public static T Random<T>(this T[] list)
+    public static T Random<T>(this T[] array)
     {
-        if (list == null || list.Length == 0)
+        if (array == null || array.Length == 0)
             return default(T);
         else
-        if (list.Length == 1)
-            return list[0];
+        if (array.Length == 1)
+            return array[0];
         else
         {
-            int rand = UnityEngine.Random.Range(0, list.Length);
-            return list[rand];
+            int rand = UnityEngine.Random.Range(0, array.Length);
+            return array[rand];
         }
     }
 
     /// <summary>
     /// Swaps in place; null, empty and single-element arrays are left untouched.
     /// </summary>
-    public static void Randomize<T>(this T[] list)
+    public static void Randomize<T>(this T[] array)
     {
-        if (list == null || list.Length <= 1)
+        if (array == null || array.Length <= 1)
             return;
 
-        for (int i = 0; i < list.Length; i++)
+        for (int i = 0; i < array.Length; i++)
         {
-            int rand = UnityEngine.Random.Range(i, list.Length);
-            T elem = list[i];
-            T randElem = list[rand];
-            list[i] = randElem;
-            list[rand] = elem;
+            int rand = UnityEngine.Random.Range(i, array.Length);
+            T elem = array[i];
+            T randElem = array[rand];
+            array[i] = randElem;
+            array[rand] = elem;
         }
     }
 }

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using CallbackType = AkCallbackManager.AkMarkerCallbackInfo;
+using MarkerCallbackInfo = AkCallbackManager.AkMarkerCallbackInfo;
 
 /// <summary>
 /// Applies the target's state when a Wwise marker callback carries a label equal to marker; other
@@ -16,7 +16,7 @@ internal class EnableOnAkMarker : MonoBehaviour {
   private void onMarker(AkEventCallbackMsg callbackMsg) {
     if (callbackMsg.type != AkCallbackType.AK_Marker) return;
 
-    if (((CallbackType) callbackMsg.info).strLabel != marker) return;
+    if (((MarkerCallbackInfo) callbackMsg.info).strLabel != marker) return;
 
     target.SetActive(!invert, this);
     // With flash both calls go through the same SetActive overload, so the target ends in the

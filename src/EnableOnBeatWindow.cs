@@ -21,12 +21,12 @@ public class EnableOnBeatWindow : MonoBehaviour, Conductor.IWatcher
 
     void OnEnable()
     {
-        var c = Nexus.Get<Conductor>();
+        var conductor = Nexus.Get<Conductor>();
         // If the start time can't be scheduled the target is switched on now, and likewise off if
         // the end can't.
-        if (!c.WatchOnBeat(this, this, Conductor.currentBeat + beat, -window, startWindowToken))
+        if (!conductor.WatchOnBeat(this, this, Conductor.currentBeat + beat, -window, startWindowToken))
             target.Unwrap()?.SetActive(_on = true, this);
-        if (!c.WatchOnBeat(this, this, Conductor.currentBeat + beat, +window, endWindowToken))
+        if (!conductor.WatchOnBeat(this, this, Conductor.currentBeat + beat, +window, endWindowToken))
             target.Unwrap()?.SetActive(_on = false, this);
     }
 

@@ -46,23 +46,23 @@ public class EnableOnSpeed : MonoBehaviour {
       return;
     }
 
-    float speedSq = (_lastPosition - position).magnitude / Time.deltaTime;
+    float measuredSpeed = (_lastPosition - position).magnitude / Time.deltaTime;
 
     // The distance after a skipped frame covers about two frames, so it is halved; for example 2
     // units over a 0.1 s frame gives 20, halved to 10.
-    if (_missed) speedSq *= 0.5f;
+    if (_missed) measuredSpeed *= 0.5f;
 
     _lastPosition = position;
     _missed = false;
 
-    if (speedSq >= speed) {
+    if (measuredSpeed >= speed) {
       target.SetActive(!invert, this);
       if (!invert && flash) target.SetActive(false, this);
-    } else if (speedSq < speed && _lastSpeed < speed) {
+    } else if (measuredSpeed < speed && _lastSpeed < speed) {
       target.SetActive(invert, this);
       if (invert && flash) target.SetActive(false, this);
     }
 
-    _lastSpeed = speedSq;
+    _lastSpeed = measuredSpeed;
   }
 }

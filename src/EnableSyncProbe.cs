@@ -32,7 +32,7 @@ public class EnableSyncProbe : MonoBehaviour {
   //
 
   void PushDelta(bool on) {
-    foreach (var notify in syncs) notify.notify.ProbeDelta(this, on);
+    foreach (var info in syncs) info.notify.ProbeDelta(this, on);
   }
 
   //
@@ -47,7 +47,7 @@ public class EnableSyncProbe : MonoBehaviour {
   }
 
   void OnDestroy() {
-    foreach (var notify in syncs) notify.notify.ProbeDestroy(this);
+    foreach (var info in syncs) info.notify.ProbeDestroy(this);
 
     syncs.Clear();
   }

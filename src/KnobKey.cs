@@ -57,20 +57,20 @@ public abstract class KnobKey : ScriptableObject
     {
         PlayerPrefs.DeleteAll();
 
-        List<KnobKey> ref_changed = new List<KnobKey>(_allKeys.Count);
+        List<KnobKey> changed = new List<KnobKey>(_allKeys.Count);
 
         // Resets everything first and notifies afterwards, so watchers see all knobs already
         // reset. Notifying inside this loop could let a watcher change _allKeys mid-enumeration.
-        foreach (KnobKey key in _allKeys)
+        foreach (KnobKey knob in _allKeys)
         {
-            if (key.Reset())
-                ref_changed.Add(key);
+            if (knob.Reset())
+                changed.Add(knob);
         }
-        foreach (KnobKey key in ref_changed)
+        foreach (KnobKey knob in changed)
         {
             // Unity equality skips knobs destroyed by an earlier notification.
-            if (key != null)
-                key.NotifyDelta();
+            if (knob != null)
+                knob.NotifyDelta();
         }
     }
 

@@ -118,12 +118,12 @@ Sequencer.IWatcher {
 	}
 
 	private void RefreshLevelState(int? levelIndex) {
-	    bool beenPlayed = album.finished != Album.FinishState.InProgress;
+	    bool albumFinished = album.finished != Album.FinishState.InProgress;
 	    bool choosing = chooser.activeSelf;
 	    // Play is allowed only on the active level of an album in progress while the chooser is
 	    // not running.
-	    levelSelector.canPlay = levelIndex == _activeLevelIndex && !beenPlayed && !choosing;
-	    resetButton.SetActive(beenPlayed);
+	    levelSelector.canPlay = levelIndex == _activeLevelIndex && !albumFinished && !choosing;
+	    resetButton.SetActive(albumFinished);
 
 	    // Update trophy for won/lost state.
 	    if (levelIndex != null) {
@@ -137,7 +137,7 @@ Sequencer.IWatcher {
     	    levelSelector.difficulty = track != null ? track.difficulty : 0;
 
 	        // Highlight the "chooser" if appropriate.
-	        if (!beenPlayed && !track.chosen) {
+	        if (!albumFinished && !track.chosen) {
 	            chooser.SetActive(true, this);
 	        }
 	    }

@@ -73,7 +73,7 @@ public class MeleeWeaponTrail : MonoBehaviour
 	}
 
 	private List<Point> _points = new List<Point>();
-	private GameObject _o;
+	private GameObject _trailObject;
 	private Mesh _trailMesh;
 	private Vector3 _lastPosition, _lastEmitPosition;
 	private float _moveSpeed = 0;
@@ -92,35 +92,35 @@ public class MeleeWeaponTrail : MonoBehaviour
 	{
 		// The trail object is unparented at the origin with identity rotation and unit scale, so
 		// world-space point positions can be written straight into the mesh as vertices.
-		_o = new GameObject("Trail");
-		_o.transform.parent = null;
-		_o.transform.position = Vector3.zero;
-		_o.transform.rotation = Quaternion.identity;
-		_o.transform.localScale = Vector3.one;
-		_o.AddComponent(typeof(MeshFilter));
-		_o.AddComponent(typeof(MeshRenderer));
-		_o.GetComponent<Renderer>().material = _material;
+		_trailObject = new GameObject("Trail");
+		_trailObject.transform.parent = null;
+		_trailObject.transform.position = Vector3.zero;
+		_trailObject.transform.rotation = Quaternion.identity;
+		_trailObject.transform.localScale = Vector3.one;
+		_trailObject.AddComponent(typeof(MeshFilter));
+		_trailObject.AddComponent(typeof(MeshRenderer));
+		_trailObject.GetComponent<Renderer>().material = _material;
 		_trailMesh = new Mesh();
 		_trailMesh.name = name + "TrailMesh";
 		_trailMesh.MarkDynamic();
-		_o.GetComponent<MeshFilter>().mesh = _trailMesh;
+		_trailObject.GetComponent<MeshFilter>().mesh = _trailMesh;
 	}
 
 	private void OnEnable()
 	{
 		_lastEmitPosition = _lastPosition = transform.position;
-		_o.SetActive(true, this);
+		_trailObject.SetActive(true, this);
 	}
 
 	private void OnDisable()
 	{
-		if(_o != null) _o.SetActive(false, this);
+		if(_trailObject != null) _trailObject.SetActive(false, this);
 		_trailMesh.Clear();
 	}
 	
 	private void OnDestroy()
 	{
-		if (_o != null) Destroy(_o);
+		if (_trailObject != null) Destroy(_trailObject);
 		Destroy(_trailMesh);
 	}
 
@@ -249,10 +249,10 @@ public class MeleeWeaponTrail : MonoBehaviour
 		// If we have nodes and just became deactivated, break the last node's stroke
 		if (!_emit && _lastFrameEmit && _points.Count > 0)
 		{
-			var newp = _points[_points.Count - 1];
+			var last = _points[_points.Count - 1];
 			// Point is a struct, so the list element is rebuilt and written back rather than
 			// changed in place.
-			_points[_points.Count - 1] = new Point { retireTime = newp.retireTime, color = newp.color, basePosition = newp.basePosition, tipPosition = newp.tipPosition, lineBreak = true };
+			_points[_points.Count - 1] = new Point { retireTime = last.retireTime, color = last.color, basePosition = last.basePosition, tipPosition = last.tipPosition, lineBreak = true };
 		}
 
 		_lastFrameEmit = _emit;
@@ -304,11 +304,11 @@ public class MeleeWeaponTrail : MonoBehaviour
 				currentSize = Mathf.Lerp(_sizes[(int)a], _sizes[(int)b], q);
 			}
 
-			var dt = p.tipPosition - p.basePosition;
+			var span = p.tipPosition - p.basePosition;
 			// A size of 0 leaves the vertices on base and tip. A size of 1 pushes each end out by
 			// half the span, doubling the width.
-			newVertices.Add(p.basePosition - (dt * (currentSize * 0.5f)));
-			newVertices.Add(p.tipPosition + (dt * (currentSize * 0.5f)));
+			newVertices.Add(p.basePosition - (span * (currentSize * 0.5f)));
+			newVertices.Add(p.tipPosition + (span * (currentSize * 0.5f)));
 			
 			newColors.Add(tColor);
 			newColors.Add(tColor);

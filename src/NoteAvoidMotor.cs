@@ -80,10 +80,10 @@ public class NoteAvoidMotor : NoteBaseMotor
         projectile.duration = adjWarmupTime;
         items.Add(note, projectile);
         projectile.gameObject.SetActive(true, this);
-        var thing = PrefabPool.Spawn<NoteIndicator>(indicator, this, note.transform, note.transform.position, note.transform.rotation, false);
-        thing.note = note;
-        indicators.Add(note, thing);
-        thing.gameObject.SetActive(true, this);
+        var newIndicator = PrefabPool.Spawn<NoteIndicator>(indicator, this, note.transform, note.transform.position, note.transform.rotation, false);
+        newIndicator.note = note;
+        indicators.Add(note, newIndicator);
+        newIndicator.gameObject.SetActive(true, this);
         note.gameObject.SetActive(true, this);
         note.status = Note.NoteStatus.Warmup;
     }
@@ -93,10 +93,10 @@ public class NoteAvoidMotor : NoteBaseMotor
         note.status = Note.NoteStatus.Hot;
         // The trigger rides on the flying item when there is one, otherwise on the note itself.
         var trans = items.GetValueOrDefault(note)?.transform ?? note.transform;
-        var trans2 = PrefabPool.Spawn<NoteAvoidTrigger>(trigger, this, trans, trans.position, trans.rotation, false);
-        trans2.note = note;
-        triggers.Add(note, trans2);
-        trans2.gameObject.SetActive(true, this);
+        var newTrigger = PrefabPool.Spawn<NoteAvoidTrigger>(trigger, this, trans, trans.position, trans.rotation, false);
+        newTrigger.note = note;
+        triggers.Add(note, newTrigger);
+        newTrigger.gameObject.SetActive(true, this);
     }
 
     void EndBeat(Note note)

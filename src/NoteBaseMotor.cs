@@ -48,10 +48,10 @@ public class NoteBaseMotor : MonoBehaviour, Conductor.IWatcher
     {
         if (relativeBeats) beatOffset += Conductor.beatCount;
         var token = GetToken<T>(note);
-        var notified = _conductor.WatchOnBeat(this, this, note.absoluteBeat + beatOffset, timeOffset, token);
+        var scheduled = _conductor.WatchOnBeat(this, this, note.absoluteBeat + beatOffset, timeOffset, token);
         // A step whose time has already passed is dropped unless keepPast is set, in which case it
         // runs at once.
-        if (!notified && keepPast)
+        if (!scheduled && keepPast)
         {
             token.Notify(this);
         }

@@ -58,10 +58,10 @@ public class NoteCookMotor : NoteBaseMotor
     {
         // A note started already, and queued again by a tempo change or reset, keeps its parts.
         if (indicators.ContainsKey(note)) return;
-        var thing = PrefabPool.Spawn<NoteIndicator>(indicator, this, note.transform, note.transform.position, note.transform.rotation, false);
-        thing.note = note;
-        indicators.Add(note, thing);
-        thing.gameObject.SetActive(true, this);
+        var newIndicator = PrefabPool.Spawn<NoteIndicator>(indicator, this, note.transform, note.transform.position, note.transform.rotation, false);
+        newIndicator.note = note;
+        indicators.Add(note, newIndicator);
+        newIndicator.gameObject.SetActive(true, this);
         note.gameObject.SetActive(true, this);
         note.status = Note.NoteStatus.Warmup;
     }
@@ -70,10 +70,10 @@ public class NoteCookMotor : NoteBaseMotor
     {
         note.status = Note.NoteStatus.Hot;
         var trans = note.transform;
-        var trans2 = PrefabPool.Spawn<NoteTrigger>(trigger, this, trans, trans.position, trans.rotation, false);
-        trans2.note = note;
-        triggers.Add(note, trans2);
-        trans2.gameObject.SetActive(true, this);
+        var newTrigger = PrefabPool.Spawn<NoteTrigger>(trigger, this, trans, trans.position, trans.rotation, false);
+        newTrigger.note = note;
+        triggers.Add(note, newTrigger);
+        newTrigger.gameObject.SetActive(true, this);
     }
 
     void EndBeat(Note note)

@@ -31,24 +31,24 @@ public class NoteIndicator : MonoBehaviour {
     /// stay on until disable.
     /// </summary>
     public void NoteStatusChanged() {
-        GameObject beltGo = null;
+        GameObject statusObject = null;
 
         switch (note.status) {
             case Note.NoteStatus.Hit:
-                beltGo = onHit;
+                statusObject = onHit;
                 break;
             case Note.NoteStatus.Perfect:
-                beltGo = onPerfect;
+                statusObject = onPerfect;
                 break;
             case Note.NoteStatus.Miss:
-                beltGo = onMiss;
+                statusObject = onMiss;
                 break;
             case Note.NoteStatus.Hot:
-                beltGo = onHot;
+                statusObject = onHot;
                 break;
         }
 
-        if (beltGo != null)
-            beltGo.SetActive(true, this);
+        if (statusObject != null)
+            statusObject.SetActive(true, this);
     }
 }

@@ -95,32 +95,32 @@ public class NoteProjectile : MonoBehaviour, Referee.IOnFireWatcher {
     /// it.
     /// </summary>
     public void NoteStatusChanged() {
-        GameObject beltGo = null;
+        GameObject statusObject = null;
 
         switch (note.status) {
             case Note.NoteStatus.Hot:
-                beltGo = onHot;
+                statusObject = onHot;
                 break;
             case Note.NoteStatus.Hit:
-                beltGo = onHit;
+                statusObject = onHit;
 
                 if (StopOnHit)
                     Stop();
 
                 break;
             case Note.NoteStatus.Perfect:
-                beltGo = onPerfect;
+                statusObject = onPerfect;
 
                 if (StopOnPerfect)
                     Stop();
 
                 break;
             case Note.NoteStatus.Miss:
-                beltGo = onMiss;
+                statusObject = onMiss;
                 break;
         }
 
-        if (beltGo != null)
-            beltGo.SetActive(true, this);
+        if (statusObject != null)
+            statusObject.SetActive(true, this);
     }
 }

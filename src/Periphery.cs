@@ -85,16 +85,16 @@ public class Periphery: MonoBehaviour
 				Renderer rend = sides[i].renderer;
 				// Gradient position from 0 to 1 across the duration; for example, 0.5 s into a 1 s
 				// fade samples the gradient at 0.5.
-				float cof = (now - start) / duration;
+				float progress = (now - start) / duration;
 
-				if (cof >= 1.0f)
+				if (progress >= 1.0f)
 				{
 					rend.gameObject.SetActive(false);
 					sides[i].time = -1;
 				}
 				else
 				{
-					_matBlock.SetColor(_colorID, gradient.Evaluate(cof));
+					_matBlock.SetColor(_colorID, gradient.Evaluate(progress));
 					rend.gameObject.SetActive(true);
 					rend.SetPropertyBlock(_matBlock);
 					on = true;

@@ -26,7 +26,7 @@ public class PinGlue : MonoBehaviour
     [Tooltip("Applies the glue once when enabled.")]
     public bool once = false;
 
-    private bool _ever = false;
+    private bool _applied = false;
 
     private void OnEnable()
     {
@@ -45,7 +45,7 @@ public class PinGlue : MonoBehaviour
             }
         }
 
-        _ever = false;
+        _applied = false;
     }
 
     private void OnDisable()
@@ -67,7 +67,7 @@ public class PinGlue : MonoBehaviour
     {
         // With once set, the glue is applied on the first frame a pin is found and then stops
         // until re-enabled.
-        if (once && _ever) return;
+        if (once && _applied) return;
 
         _pin = Pin.FindOne<Transform>(label, labelParent);
 
@@ -94,7 +94,7 @@ public class PinGlue : MonoBehaviour
                 current.rotation = Quaternion.SlerpUnclamped(current.parent?.rotation ?? Quaternion.identity, target.rotation, rotationScale);
             }
 
-            _ever = true;
+            _applied = true;
         }
     }
 }

@@ -8,16 +8,16 @@ public static class QuaternionExt
 	/// </summary>
 	public static Vector3 Backward(this Quaternion q)
 	{
-		float xx = 2f * q.x;
-		float yy = 2f * q.y;
-		float xw = xx * q.w;
-		float yw = yy * q.w;
-		float xx2 = xx * q.x;
-		float xz = xx * q.z;
-		float yy2 = yy * q.y;
-		float yz = yy * q.z;
+		float x2 = 2f * q.x;
+		float y2 = 2f * q.y;
+		float xw = x2 * q.w;
+		float yw = y2 * q.w;
+		float xx = x2 * q.x;
+		float xz = x2 * q.z;
+		float yy = y2 * q.y;
+		float yz = y2 * q.z;
 
-		return new Vector3(xz + yw, yz - xw, 1.0f - (xx2 + yy2));
+		return new Vector3(xz + yw, yz - xw, 1.0f - (xx + yy));
 	}
 
 	/// <summary>
@@ -29,21 +29,20 @@ public static class QuaternionExt
 	}
 
 	/// <summary>
-	/// Returns q applied to (1,0,0), again only for a unit quaternion. Names are reused here: xx
-	/// holds 2y and xx2 holds 2xy.
+	/// Returns q applied to (1,0,0), again only for a unit quaternion.
 	/// </summary>
 	public static Vector3 Right(this Quaternion q)
 	{
-		float xx = 2f * q.y;
-		float zz = 2f * q.z;
-		float xw = xx * q.w;
-		float zw = zz * q.w;
-		float xx2 = xx * q.x;
-		float zx = zz * q.x;
-		float xx22 = xx * q.y;
-		float zz2 = zz * q.z;
+		float y2 = 2f * q.y;
+		float z2 = 2f * q.z;
+		float yw = y2 * q.w;
+		float zw = z2 * q.w;
+		float xy = y2 * q.x;
+		float xz = z2 * q.x;
+		float yy = y2 * q.y;
+		float zz = z2 * q.z;
 
-		return new Vector3(1.0f - (xx22 + zz2), xx2 + zw, zx - xw);
+		return new Vector3(1.0f - (yy + zz), xy + zw, xz - yw);
 	}
 
 	public static Vector3 Left(this Quaternion q)
@@ -56,16 +55,16 @@ public static class QuaternionExt
 	/// </summary>
 	public static Vector3 Up(this Quaternion q)
 	{
-		float xx = 2f * q.x;
-		float zz = 2f * q.z;
-		float xw = xx * q.w;
-		float zw = zz * q.w;
-		float xx2 = xx * q.x;
-		float xy = xx * q.y;
-		float yz = zz * q.y;
-		float zz2 = zz * q.z;
+		float x2 = 2f * q.x;
+		float z2 = 2f * q.z;
+		float xw = x2 * q.w;
+		float zw = z2 * q.w;
+		float xx = x2 * q.x;
+		float xy = x2 * q.y;
+		float yz = z2 * q.y;
+		float zz = z2 * q.z;
 
-		return new Vector3(xy - zw, 1.0f - (xx2 + zz2), yz + xw);
+		return new Vector3(xy - zw, 1.0f - (xx + zz), yz + xw);
 	}
 
 	public static Vector3 Down(this Quaternion q)

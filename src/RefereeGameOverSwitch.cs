@@ -11,8 +11,8 @@ public class RefereeGameOverSwitch : MonoBehaviour
 		var referee = Nexus.If<Referee>();
 		var album = referee?.album;
 		// Positive only when in campaign mode and the album is won or otherwise finished.
-		bool flag = referee != null && referee.knobCampaignMode?.value == true && album && album.finished != Album.FinishState.InProgress;
-		positive.Unwrap()?.SetActive( flag, this );
-		negative.Unwrap()?.SetActive( !flag, this );
+		bool campaignFinished = referee != null && referee.knobCampaignMode?.value == true && album && album.finished != Album.FinishState.InProgress;
+		positive.Unwrap()?.SetActive( campaignFinished, this );
+		negative.Unwrap()?.SetActive( !campaignFinished, this );
 	}
 }

@@ -8,8 +8,8 @@ public class SeqStop : MonoBehaviour {
   void LateUpdate() {
     // Switches off the Sequencer's whole GameObject and this object too, so this runs once per
     // enable.
-    var sequencer = (this.sequencer != null) ? this.sequencer.gameObject : gameObject.Parent();
-    sequencer.SetActive(false, this);
+    var sequencerObject = (sequencer != null) ? sequencer.gameObject : gameObject.Parent();
+    sequencerObject.SetActive(false, this);
     gameObject.SetActive(false, this);
   }
 }
