@@ -21,10 +21,9 @@ class AlbumStarSwitch : MonoBehaviour
     private void OnDisable()
     {
         // The child switched on at enable is switched off, even if the star count changed since.
-        var starChild = _starChild;
-        if (starChild == null) return;
+        if (_starChild == null) return;
         
-        starChild.SetActive(false, this);
+        _starChild.SetActive(false, this);
     }
 
     /// <summary>
@@ -37,13 +36,12 @@ class AlbumStarSwitch : MonoBehaviour
         int numStars = album.numStars;
         if (numStars < 0) return null;
 
-        var _transform = transform;
-        if (numStars >= _transform.childCount)
+        if (numStars >= transform.childCount)
         {
             Debug.LogError($"Unable to process {this}/{context}: Not enough children.", this);
             return null;
         }
 
-        return _transform.GetChild(numStars).gameObject;
+        return transform.GetChild(numStars).gameObject;
     }
 }

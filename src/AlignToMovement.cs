@@ -50,7 +50,6 @@ public class AlignToMovement : MonoBehaviour
 			if (localUp) {
 				float movementMag = movement.magnitude;
 				if (movementMag != 0) { // If no movement, just do nothing; thrashing wheel prevention
-					Vector3 up = _defaultRotation.Up();
 					Vector3 forward = _defaultRotation.Forward();
 					Vector3 right = _defaultRotation.Right();
 

@@ -24,8 +24,7 @@ public class AlignmentSensor : MonoBehaviour, ISerializationCallbackReceiver
 		if( inputForward != null && inputOther != null ) {
 			// The dot product of the unit forward vectors is the cosine of the angle between them.
 			_facing = Vector3.Dot(inputForward.forward, inputOther.forward);
-			var flag = _facing > _cookedForwardThreshold;
-			output.SetActive( flag, this );
+			output.SetActive( _facing > _cookedForwardThreshold, this );
 		}
 		else if( output != null ) {
 			output.SetActive( false, this );

@@ -116,8 +116,7 @@ public class AnimEventBehaviour : MonoBehaviour
         // stay below the needle.
         for (i = 0; i + 1 < randomTrigger.Count; i++) // Use last one as a fallback anyway
         {
-            var rt = randomTrigger[i];
-            total += rt.weight;
+            total += randomTrigger[i].weight;
             if (total >= needle) 
             {
                 break;

@@ -84,11 +84,9 @@ public class BeatTimeline : MonoBehaviour, Conductor.IWatcher
 
     void OnDisable()
     {
-        Conductor conductor = Nexus.Get<Conductor>();
-
         // Drops every beat watch this timeline still has pending. Ops for cancelled watches are
         // never handed back to the pool.
-        conductor.CancelOnBeat(this);
+        Nexus.Get<Conductor>().CancelOnBeat(this);
 
         if (cleanup)
             DisableAllTargets();

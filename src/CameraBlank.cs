@@ -15,8 +15,7 @@ public class CameraBlank : MonoBehaviour
 		var cams = Camera.main.gameObject.GetComponentsInChildren<Camera>();
 		foreach( var c in cams ) {
 			if( !box ) CreateBox();
-			var obj = c.gameObject;
-			var blanker = obj.AddComponent<Blanker>();
+			var blanker = c.gameObject.AddComponent<Blanker>();
 
 			box.transform.SetParent( c.transform, false );
 			// Three times the near clip distance keeps the box beyond the near plane while it

@@ -7,7 +7,7 @@ public static class GameObjectExt
     /// </summary>
     public static bool HasComponent<T>(this GameObject go) where T : Component
     {
-        return (T)go.GetComponent<T>() != null;
+        return go.GetComponent<T>() != null;
     }
 
     /// <summary>

@@ -99,7 +99,7 @@ public class MainMenuModeSkirmish : MonoBehaviour, Sequencer.IWatcher
 		foreach (var song in catalog.songs)
 		{
 			int index = levelSelector.numLevels;
-			var record = song.record.Unwrap<KnobJson>()?.Read(new SongRecord())!;
+			var record = song.record.Unwrap<KnobJson>()?.Read(new SongRecord());
 
 			_levelRecords.Add(record);
 

@@ -103,8 +103,7 @@ public class Note : MonoBehaviour
         // This is cached on first read, so changing hitBeat or the parent loops afterwards does
         // not update it. With no SongSegment ancestor the offset is 0; for example, a segment at
         // beat 16 with a hitBeat of 2 gives 18.
-        float sbc = Walk.Lineage<SongSegment>(gameObject).FirstOrDefault()?.absoluteBeat ?? 0f;
-        _absoluteBeat = sbc + hitBeat;
+        _absoluteBeat = (Walk.Lineage<SongSegment>(gameObject).FirstOrDefault()?.absoluteBeat ?? 0f) + hitBeat;
       }
       return _absoluteBeat.GetValueOrDefault();
     }

@@ -4,19 +4,19 @@ using UnityEngine;
 
 [AddComponentMenu("Uber/Note/NoteGrabMotor")]
 public class NoteGrabMotor : NoteBaseMotor {
-    new class StartNoteToken : Token {
+    class StartNoteToken : Token {
         public override void Notify(NoteBaseMotor motor) => (motor as NoteGrabMotor).StartNote(note);
     }
 
-    new class StartBeatToken : Token {
+    class StartBeatToken : Token {
         public override void Notify(NoteBaseMotor motor) => (motor as NoteGrabMotor).StartBeat(note);
     }
 
-    new class EndBeatToken : Token {
+    class EndBeatToken : Token {
         public override void Notify(NoteBaseMotor motor) => (motor as NoteGrabMotor).EndBeat(note);
     }
 
-    new class EndNoteToken : Token {
+    class EndNoteToken : Token {
         public override void Notify(NoteBaseMotor motor) => (motor as NoteGrabMotor).EndNote(note);
     }
 

@@ -2,11 +2,11 @@ using UnityEngine;
 
 [AddComponentMenu("Uber/Note/NoteNullMotor")]
 public class NoteNullMotor : NoteBaseMotor {
-    new class StartNoteToken : Token {
+    class StartNoteToken : Token {
         public override void Notify(NoteBaseMotor motor) => (motor as NoteNullMotor).StartNote(note);
     }
 
-    new class EndNoteToken : Token {
+    class EndNoteToken : Token {
         public override void Notify(NoteBaseMotor motor) => (motor as NoteNullMotor).EndNote(note);
     }
 

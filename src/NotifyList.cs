@@ -97,10 +97,10 @@ public class NotifyList<T,O>: IEnumerable<NotifyList<T,O>.Info>
     {return Enumerator.New(this);}
   
   IEnumerator<Info> IEnumerable<Info>.GetEnumerator()
-    {return (IEnumerator<Info>)Enumerator.New(this);}
+    {return Enumerator.New(this);}
   
   IEnumerator IEnumerable.GetEnumerator()
-    {return (IEnumerator)Enumerator.New(this);}
+    {return Enumerator.New(this);}
   
   // implementation ========
   
@@ -113,9 +113,9 @@ public class NotifyList<T,O>: IEnumerable<NotifyList<T,O>.Info>
     get {return _lockCount != 0;}
   }
 
-  /// * Add, Remove and Clear are the only Iencumerable-safe methods on this
+  /// * Add, Remove and Clear are the only IEnumerable-safe methods on this
   ///   collection.
-  /// * Note: The following Iencumerable-safe behavior is only true while
+  /// * Note: The following IEnumerable-safe behavior is only true while
   ///   enumeration is in progress.  Calling Add(x) and then Remove(x) on
   ///   an un-notified entry will cause an essentially silent no-op.
   public bool Add(UnityEngine.Object owner, T notify, O token = default(O))
@@ -170,8 +170,7 @@ public class NotifyList<T,O>: IEnumerable<NotifyList<T,O>.Info>
         _lockedRemove     = new HashSet<int>();
         
       var wasAdded        = _lockedAdd?.Remove(ownerId) ?? false;
-      var success         = (_infos.ContainsKey(ownerId) && _lockedRemove.Add(ownerId)) || wasAdded;
-      return success;
+      return (_infos.ContainsKey(ownerId) && _lockedRemove.Add(ownerId)) || wasAdded;
     }
   }
   /// <summary>

@@ -32,9 +32,7 @@ internal class PeriodicEventScheduler<Watcher,Time> where Time: IComparable<Time
   /// </summary>
   public void CancelOnEvent(UnityEngine.Behaviour owner)
   {
-    var ownerId = owner.GetInstanceID();
-    
-    _eventFinder.ownerId = ownerId;
+    _eventFinder.ownerId = owner.GetInstanceID();
     _eventFinder.pulse = null;
     
     _events.RemoveIf(_eventFinder);

@@ -7,8 +7,7 @@ public class RefereeMiss : MonoBehaviour
 	{
 		var note = Walk.Lineage<NoteRef>(gameObject).FirstOrDefault()?.note;
 
-		var referee = Nexus.If<Referee>();
 		// A miss is scored each time this object is enabled.
-		referee?.ScoreMiss( note );
+		Nexus.If<Referee>()?.ScoreMiss( note );
 	}
 }

@@ -5,7 +5,6 @@ public class RefereeRecord : MonoBehaviour
 {
 	private void OnEnable ()
 	{
-		var referee = Nexus.If<Referee>();
-		referee?.Record();
+		Nexus.If<Referee>()?.Record();
 	}
 }

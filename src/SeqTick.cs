@@ -25,7 +25,7 @@ public class SeqTick : MonoBehaviour {
   // order in each respective pass.
   void Update() {
     // Clamped at 0, so numFrames of 0 or less steps in the first LateUpdate.
-    remainingFrames = (int)Mathf.Max(remainingFrames - 1, 0);
+    remainingFrames = Mathf.Max(remainingFrames - 1, 0);
   }
 
   // If you use numFrames = 1, then should execute in the first LateUpdate
