@@ -34,14 +34,12 @@ public class DebugNoteHistory : MonoBehaviour
 
   public void Record(Note note, Object source = null, Other other = Other.Nothing)
   {
-    var past = this.past;
     Entry entry;
     // An explicit source takes priority; otherwise the note's own motor is logged. A null note
     // with a null source logs no motor.
     entry.motor = source.Unwrap() ?? (note ? note.motor : null); 
     entry.note = note;
-    // With no note the status is logged as 0, which is Inactive.
-    entry.status = note ? note.status : 0;
+    entry.status = note ? note.status : Note.NoteStatus.Inactive;
     entry.other = other;
     entry.time = Conductor.trackPlayTime;
     entry.beat = Conductor.currentBeat;

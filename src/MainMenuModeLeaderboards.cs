@@ -165,7 +165,7 @@ public class MainMenuModeLeaderboards: MonoBehaviour, Sequencer.IWatcher, KnobKe
 			foreach (var song in catalog.songs)
 			{
 				int index = levelSelector.numLevels;
-				var record = song.record.Unwrap<KnobJson>()?.Read(new SongRecord())!;
+				var record = song.record.Unwrap<KnobJson>()?.Read(new SongRecord());
 
 				_levelRecords.Add(record);
 
@@ -240,11 +240,11 @@ public class MainMenuModeLeaderboards: MonoBehaviour, Sequencer.IWatcher, KnobKe
 
 	private void SpawnEntry(LeaderboardEntry entry, Vector3 spawnOffset)
 	{
-		GameObject je = PrefabPool.Spawn(entryPrefab, this, entryRoot, entryRoot.TransformPoint(spawnOffset),
+		GameObject entryObject = PrefabPool.Spawn(entryPrefab, this, entryRoot, entryRoot.TransformPoint(spawnOffset),
 			entryRoot.rotation);
-		Transform rank = je.transform.GetChild(0);
-		Transform name = je.transform.GetChild(1);
-		Transform score = je.transform.GetChild(2);
+		Transform rank = entryObject.transform.GetChild(0);
+		Transform name = entryObject.transform.GetChild(1);
+		Transform score = entryObject.transform.GetChild(2);
 
 		rank.GetComponent<TextMesh>().text = entry.rank.ToString("N0");
 		name.GetComponent<TextMesh>().text = entry.name;
@@ -298,7 +298,7 @@ public class MainMenuModeLeaderboards: MonoBehaviour, Sequencer.IWatcher, KnobKe
 			// top ten; otherwise they already appear in the list.
 			if (localEntry.rank > LeaderboardProvider.LOCAL_ENTRY_INDEX)
 			{
-				var sep = PrefabPool.Spawn(separatorPrefab, this, entryRoot, entryRoot.TransformPoint(offset),
+				PrefabPool.Spawn(separatorPrefab, this, entryRoot, entryRoot.TransformPoint(offset),
 					entryRoot.rotation);
 
 				offset += separatorPrefab.transform.localPosition;
@@ -392,8 +392,7 @@ public class MainMenuModeLeaderboards: MonoBehaviour, Sequencer.IWatcher, KnobKe
 				return;
 			}
 
-			// 0 selects the global collection and 1 selects friends.
-			int collection = global ? 0 : 1;
+			int collection = global ? PlayGames.COLLECTION_PUBLIC : PlayGames.COLLECTION_SOCIAL;
 
 			Debug.Log(string.Format("Retrieving leaderboard for {0} {1}", leaderboardId, global ? "global" : "friends"));
 
@@ -441,7 +440,7 @@ public class MainMenuModeLeaderboards: MonoBehaviour, Sequencer.IWatcher, KnobKe
 					{
 						Finish();
 					}
-				}), leaderboardId, 2, collection, 1);
+				}), leaderboardId, PlayGames.TIME_SPAN_ALL_TIME, collection, 1);
 
 			_pending++;
 
@@ -494,7 +493,7 @@ public class MainMenuModeLeaderboards: MonoBehaviour, Sequencer.IWatcher, KnobKe
 					{
 						Finish();
 					}
-				}), leaderboardId, 2, collection, LOCAL_ENTRY_INDEX);
+				}), leaderboardId, PlayGames.TIME_SPAN_ALL_TIME, collection, LOCAL_ENTRY_INDEX);
 		}
 
 		private void FixName(int index)
@@ -564,7 +563,7 @@ public class MainMenuModeLeaderboards: MonoBehaviour, Sequencer.IWatcher, KnobKe
 				Debug.Log(string.Format("Applying delayed load of {0}/{1}", loadingLeaderboard, loadingGlobal));
 
 				_reloadOnFinish = false;
-				Load(loadingLeaderboard, loadingGlobal!.Value);
+				Load(loadingLeaderboard, loadingGlobal.Value);
 			}
 			else
 			{
