@@ -257,7 +257,7 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
         void Awake()
         {
             AkEvent ev = GetComponent<AkEvent>();
-            eventId = (int)ev.eventID;
+            eventId = ev.eventID;
             // Wwise beat, bar, user cue and marker callbacks all go through Callback. Both user
             // cues and markers are treated as user cues.
             AkSoundEngine.PostEvent((uint)eventId,
@@ -288,8 +288,8 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
                     break;
 
                 case AkCallbackType.AK_MusicSyncUserCue:
-                    AkCallbackManager.AkMusicSyncCallbackInfo userCue = in_info as AkCallbackManager.AkMusicSyncCallbackInfo;
-                    conductor.HandleUserCue(userCue.pszUserCueName);
+                    AkCallbackManager.AkMusicSyncCallbackInfo cueInfo = in_info as AkCallbackManager.AkMusicSyncCallbackInfo;
+                    conductor.HandleUserCue(cueInfo.pszUserCueName);
                     break;
                 case AkCallbackType.AK_Marker:
                     AkCallbackManager.AkMarkerCallbackInfo marker = in_info as AkCallbackManager.AkMarkerCallbackInfo;
@@ -339,9 +339,9 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
             if (_currentPlay != null)
             {
                 _currentPlay.SetActive(false, this);
-                AkWatcher ev = _currentPlay.GetComponent<AkWatcher>();
-                if (ev)
-                    Destroy(ev);
+                AkWatcher watcher = _currentPlay.GetComponent<AkWatcher>();
+                if (watcher)
+                    Destroy(watcher);
             }
 
             _playing = false;
@@ -471,8 +471,7 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
         // inform wwise to pause the current playing sound
         if (_currentPlay != null)
         {
-            AkEvent[] events = _currentPlay.GetComponents<AkEvent>();
-            foreach (AkEvent ev in events)
+            foreach (AkEvent ev in _currentPlay.GetComponents<AkEvent>())
             {
                 AkSoundEngine.ExecuteActionOnEvent(
                     (uint)ev.eventID,
@@ -499,8 +498,7 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
 
         if (_currentPlay != null )
         {
-            AkEvent[] events = _currentPlay.GetComponents<AkEvent>();
-            foreach (AkEvent ev in events)
+            foreach (AkEvent ev in _currentPlay.GetComponents<AkEvent>())
             {
                 AkSoundEngine.ExecuteActionOnEvent(
                     (uint)ev.eventID,
@@ -820,18 +818,18 @@ public class Conductor : Nexus.Client<Conductor>, Director.IPauseWatcher, Direct
 
         if (_beatCount > 0)
         {
-            float b = Time.time - (_lastBeatTime ?? Time.time);
+            float elapsed = Time.time - (_lastBeatTime ?? Time.time);
 
             // Capped at 0.99, so the fraction never reaches the next beat before its callback
             // actually arrives.
-            _beatFrac = Mathf.Clamp(b / (_secondsPerBeat ?? 1), 0, 0.99f);
+            _beatFrac = Mathf.Clamp(elapsed / (_secondsPerBeat ?? 1), 0, 0.99f);
         }
 
         if (_barCount > 0)
         {
-            float b = Time.time - (_lastBarTime ?? Time.time);
+            float elapsed = Time.time - (_lastBarTime ?? Time.time);
 
-            _barFrac = Mathf.Clamp(b / (_secondsPerBar ?? 1), 0, 0.99f);
+            _barFrac = Mathf.Clamp(elapsed / (_secondsPerBar ?? 1), 0, 0.99f);
         }
 
         _beatEventScheduler.RunEvents();

@@ -85,8 +85,8 @@ public class Director : Nexus.Client<Director>
             _timeOffset += Time.time - _pauseTime;
             _pauseTime = 0f;
         }
-        foreach (var i in _pauses)
-            i.notify.Pause(isPaused);
+        foreach (var watcher in _pauses)
+            watcher.notify.Pause(isPaused);
     }
 
     [ContextMenu("Pause")]
@@ -198,12 +198,12 @@ public class Director : Nexus.Client<Director>
             StopCoroutine(scaleAdaptor);
             scaleAdaptor = null;
         }
-        var drs = curComposer?.GetComponent<DirectorRenderSettings>();
-        VRSettings.renderScale = drs?.renderScale ?? 1f;
-        var tfr = drs?.targetFramerate ?? -1;
+        var renderSettings = curComposer?.GetComponent<DirectorRenderSettings>();
+        VRSettings.renderScale = renderSettings?.renderScale ?? 1f;
+        var targetFrameRate = renderSettings?.targetFramerate ?? -1;
         // A negative or missing target frame rate falls back to 60.
-        Application.targetFrameRate = tfr < 0 ? 60 : tfr;
-        if (drs?.autoScale ?? false)
+        Application.targetFrameRate = targetFrameRate < 0 ? 60 : targetFrameRate;
+        if (renderSettings?.autoScale ?? false)
             scaleAdaptor = StartCoroutine(AutoAdjustScale());
     }
 
@@ -341,7 +341,7 @@ public class Director : Nexus.Client<Director>
         curComposer = Walk.GetRoot<Composer>();
         RefreshRenderSettings();
         // Keeps the screen on while playing.
-        Screen.sleepTimeout = -1;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
         // Director time starts at zero from this point.
         _timeOffset = Time.time;
         _DirectorTimeID = Shader.PropertyToID("global_DirectorTime");

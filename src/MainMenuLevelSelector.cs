@@ -98,8 +98,8 @@ public class MainMenuLevelSelector : MonoBehaviour, EnableSyncProbe.IWatcher, Se
     /// the locked prefab is spawned. Slots beyond the radio's children are refused.
     /// </summary>
     public void SetLevel(int levelIndex, Catalog.Song song) {
-		Transform level = levelRadio.transform;
-		if (levelIndex >= level.childCount) {
+		Transform levelRoot = levelRadio.transform;
+		if (levelIndex >= levelRoot.childCount) {
             Debug.LogError(string.Format(
                 "Too many levels requested in level selector {0}.  (Attempted to add song {1}",
 				        name, song.name.name), this);
@@ -107,7 +107,7 @@ public class MainMenuLevelSelector : MonoBehaviour, EnableSyncProbe.IWatcher, Se
 		}
 
         // Create a new level according to the various properties.
-		Transform spot = level.GetChild(levelIndex);
+		Transform spot = levelRoot.GetChild(levelIndex);
 		VRHotspot hs = spot.GetComponent<VRHotspot>();
 		if (hs == null) {
     		Debug.LogError(string.Format(
@@ -130,8 +130,7 @@ public class MainMenuLevelSelector : MonoBehaviour, EnableSyncProbe.IWatcher, Se
 		    PrefabPool.Retire(ref existing, this);
         }
 		GameObject icon = locked ? lockedLevelPrefab : song.mainMenu.icon;
-        GameObject go = PrefabPool.Spawn(icon, this, spot, spot.position, spot.rotation);
-        _levelChildren[levelIndex] = go;
+        _levelChildren[levelIndex] = PrefabPool.Spawn(icon, this, spot, spot.position, spot.rotation);
 
         while (levelIndex >= _songs.Count)
             _songs.Add(null);

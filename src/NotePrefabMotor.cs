@@ -4,19 +4,19 @@ using UnityEngine;
 
 [AddComponentMenu("Uber/Note/NotePrefabMotor")]
 public class NotePrefabMotor : NoteBaseMotor, EnableSyncProbe.IWatcher {
-    new class StartNoteToken : Token {
+    class StartNoteToken : Token {
         public override void Notify(NoteBaseMotor motor) => (motor as NotePrefabMotor).StartNote(note);
     }
 
-    new class StartBeatToken : Token {
+    class StartBeatToken : Token {
         public override void Notify(NoteBaseMotor motor) => (motor as NotePrefabMotor).StartBeat(note);
     }
 
-    new class EndBeatToken : Token {
+    class EndBeatToken : Token {
         public override void Notify(NoteBaseMotor motor) => (motor as NotePrefabMotor).EndBeat(note);
     }
 
-    new class EndNoteToken : Token {
+    class EndNoteToken : Token {
         public override void Notify(NoteBaseMotor motor) => (motor as NotePrefabMotor).EndNote(note);
     }
 
@@ -85,34 +85,33 @@ public class NotePrefabMotor : NoteBaseMotor, EnableSyncProbe.IWatcher {
     void StartNote(Note note) {
         // A note started already, and queued again by a tempo change or reset, keeps its parts.
         if (_prefabs.ContainsKey(note)) return;
-        var s = spawnRoot.Unwrap() ?? transform;
+        var spawnParent = spawnRoot.Unwrap() ?? transform;
 
-        if (!!spawnRootSocketLabel) {
+        if (spawnRootSocketLabel) {
             // The socket is looked up once and cached for the motor's lifetime; a later change to
             // spawnRoot does not refresh it.
             if (!_cacheSpawnRootSocket)
-                _cacheSpawnRootSocket = Pin.FindOne<Transform>(spawnRootSocketLabel, s);
+                _cacheSpawnRootSocket = Pin.FindOne<Transform>(spawnRootSocketLabel, spawnParent);
 
-            s = _cacheSpawnRootSocket ?? s;
+            spawnParent = _cacheSpawnRootSocket ?? spawnParent;
         }
 
-        var newPrefab = PrefabPool.Spawn(prefab, this, s, s.position, s.rotation, false);
+        var newPrefab = PrefabPool.Spawn(prefab, this, spawnParent, spawnParent.position, spawnParent.rotation, false);
 
         _prefabs.Add(note, newPrefab);
 
         // Tags the pooled instance so components inside the prefab can find their note.
-        var noteRef = newPrefab.EnsureComponent<NoteRef>();
-        noteRef.note = note;
+        newPrefab.EnsureComponent<NoteRef>().note = note;
 
         newPrefab.SetActive(true, this);
 
         note.gameObject.SetActive(true, this);    // enable the child game object, but not the note GGO.  cheaper than adding/removing coroutines
         note.status = Note.NoteStatus.Warmup;
 
-        if (!!onNote)
+        if (onNote)
             onNote.SetActive(true, this);
 
-        if (!!onNoteHitLabel) {
+        if (onNoteHitLabel) {
             var syncComp = Pin.FindOne<EnableSyncProbe>(onNoteHitLabel, newPrefab);
 
             if (!syncComp) {
@@ -124,7 +123,7 @@ public class NotePrefabMotor : NoteBaseMotor, EnableSyncProbe.IWatcher {
             }
         }
 
-        if (!!onNoteMissLabel) {
+        if (onNoteMissLabel) {
             var syncComp = Pin.FindOne<EnableSyncProbe>(onNoteMissLabel, newPrefab);
 
             if (!syncComp) {
@@ -143,7 +142,7 @@ public class NotePrefabMotor : NoteBaseMotor, EnableSyncProbe.IWatcher {
             if (!_periphery) {
                 Debug.LogWarning("Missing Periphery on Main Camera", Camera.main);
             } else {
-                _periphery.Note(isHit, s.position);
+                _periphery.Note(isHit, spawnParent.position);
             }
         }
     }
@@ -151,16 +150,15 @@ public class NotePrefabMotor : NoteBaseMotor, EnableSyncProbe.IWatcher {
     void StartBeat(Note note) {
         note.status = Note.NoteStatus.Hot;
 
-        if (!!beatWindowLabel) {
-            var prefab = _prefabs.GetValueOrDefault(note);
-            if (!!prefab) {
-                var pins = Pin.Find(beatWindowLabel, prefab);
-                foreach (var p in pins)
+        if (beatWindowLabel) {
+            var instance = _prefabs.GetValueOrDefault(note);
+            if (instance) {
+                foreach (var p in Pin.Find(beatWindowLabel, instance))
                     p.gameObject.SetActive(true, this);
             }
         }
 
-        if (!!onBeat)
+        if (onBeat)
             onBeat.SetActive(true, this);
     }
 
@@ -170,51 +168,50 @@ public class NotePrefabMotor : NoteBaseMotor, EnableSyncProbe.IWatcher {
         if (note.status == Note.NoteStatus.Hot)
             note.status = Note.NoteStatus.Active;
 
-        if (!!beatWindowLabel) {
-            var prefab = _prefabs.GetValueOrDefault(note);
-            if (!!prefab) {
-                var pins = Pin.Find(beatWindowLabel, prefab);
-                foreach (var p in pins)
+        if (beatWindowLabel) {
+            var instance = _prefabs.GetValueOrDefault(note);
+            if (instance) {
+                foreach (var p in Pin.Find(beatWindowLabel, instance))
                     p.gameObject.SetActive(false, this);
             }
         }
 
-        if (!!onBeat)
+        if (onBeat)
             onBeat.SetActive(false, this);
     }
 
     void EndNote(Note note) {
-        var prefab = _prefabs.GetValueOrDefault(note);
+        var instance = _prefabs.GetValueOrDefault(note);
         // This guard makes a repeat call after dequeue or the scheduled end do nothing.
-        if (!prefab)
+        if (!instance)
             return;
 
         note.gameObject.SetActive(false, this, true);
         _prefabs.Remove(note);
 
-        if (!!onNoteHitLabel) {
+        if (onNoteHitLabel) {
             // The probes are found again in the prefab, not through the dictionaries, and are
             // unhooked before the prefab goes back to the pool.
-            var syncComp = Pin.FindOne<EnableSyncProbe>(onNoteHitLabel, prefab);
+            var syncComp = Pin.FindOne<EnableSyncProbe>(onNoteHitLabel, instance);
 
-            if (!!syncComp) {
+            if (syncComp) {
                 syncComp.RemoveSync(this);
                 _hitSyncs.Remove(syncComp);
             }
         }
 
-        if (!!onNoteMissLabel) {
-            var syncComp = Pin.FindOne<EnableSyncProbe>(onNoteMissLabel, prefab);
+        if (onNoteMissLabel) {
+            var syncComp = Pin.FindOne<EnableSyncProbe>(onNoteMissLabel, instance);
 
-            if (!!syncComp) {
+            if (syncComp) {
                 syncComp.RemoveSync(this);
                 _missSyncs.Remove(syncComp);
             }
         }
 
-        PrefabPool.Retire(prefab, this);
+        PrefabPool.Retire(instance, this);
 
-        if (!!onNote)
+        if (onNote)
             onNote.SetActive(false, this);
 
     }
@@ -225,10 +222,10 @@ public class NotePrefabMotor : NoteBaseMotor, EnableSyncProbe.IWatcher {
 
         var foundSync = false;
 
-        if (!!onHit) {
+        if (onHit) {
             var note = _hitSyncs.GetValueOrDefault(probe);
 
-            if (!!note) {
+            if (note) {
                 // Turning it on and off in the same frame triggers its OnEnable and OnDisable
                 // handlers as a one-shot flash.
                 onHit.SetActive(true, this);
@@ -238,10 +235,10 @@ public class NotePrefabMotor : NoteBaseMotor, EnableSyncProbe.IWatcher {
             }
         }
 
-        if (!!onMiss) {
+        if (onMiss) {
             var note = _missSyncs.GetValueOrDefault(probe);
 
-            if (!!note) {
+            if (note) {
                 onMiss.SetActive(true, this);
                 onMiss.SetActive(false, this);
 

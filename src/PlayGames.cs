@@ -37,17 +37,17 @@ public class PlayGames : UnityEngine.MonoBehaviour
 			return;
 		}
 
-		AndroidJavaClass playGamesActivity = new AndroidJavaClass(PlayGamesFragment);
-		Debug.Log("PlayGames:Awake() get PlayGamesFragment " + playGamesActivity);
+		AndroidJavaClass fragmentClass = new AndroidJavaClass(PlayGamesFragment);
+		Debug.Log("PlayGames:Awake() get PlayGamesFragment " + fragmentClass);
 
 		// The fragment is fetched once through its static getInstance, given the current Unity
 		// activity.
-		playGamesFragment = playGamesActivity.CallStatic<AndroidJavaObject>("getInstance", GetActivity());
+		playGamesFragment = fragmentClass.CallStatic<AndroidJavaObject>("getInstance", GetActivity());
 		Debug.Log("PlayGames:Awake() getInstance " + playGamesFragment);
 
 		// The callback proxies are made once here and reused for every request of their kind.
 		myAuthCallback = new AuthCallback();
-		loadCallback = new LoadAchievementsCallback();
+		loadAchievementsCallback = new LoadAchievementsCallback();
 		loadTopScoresCallback = new LoadTopScoresCallback();
 		loadPlayerScoresCallback = new LoadPlayerScoresCallback();
 	}
@@ -88,7 +88,7 @@ public class PlayGames : UnityEngine.MonoBehaviour
 		if (instance == null && FindObjectOfType<PlayGames>() == null)
 		{
 			Debug.Log("Creating PlayGames object");
-			GameObject go = new GameObject("PlayGames", typeof(PlayGames));
+			new GameObject("PlayGames", typeof(PlayGames));
 		}
 	}
 	public static PlayGames getInstance()
@@ -250,7 +250,7 @@ public class PlayGames : UnityEngine.MonoBehaviour
 	private static System.Action<List<AchievementGPGS>> AchievementCallback = null;
 
 
-	private LoadAchievementsCallback loadCallback;
+	private LoadAchievementsCallback loadAchievementsCallback;
 
 	//callback for loading the achievements and passing it along to the category field
 	class LoadAchievementsCallback : AndroidJavaProxy
@@ -267,32 +267,32 @@ public class PlayGames : UnityEngine.MonoBehaviour
 			Debug.Log("PlayGames:LoadAchievementsCallback(): success = " + success);
 			if (success)
 			{
-				AndroidJavaObject y = achievementsResult.Call<AndroidJavaObject>("getAchievements");
+				AndroidJavaObject buffer = achievementsResult.Call<AndroidJavaObject>("getAchievements");
 				List<AchievementGPGS> achievements = new List<AchievementGPGS>();
 
-				int num_achievements = y.Call<int>("getCount");
+				int num_achievements = buffer.Call<int>("getCount");
 				Debug.Log("PlayGames:LoadAchievementsCallback(): received " + num_achievements + " achievements");
 				for (int i = 0; i < num_achievements; ++i)
 				{
-					AndroidJavaObject z = y.Call<AndroidJavaObject>("get", i);
-					int state = z.Call<int>("getState");
+					AndroidJavaObject entry = buffer.Call<AndroidJavaObject>("get", i);
+					int state = entry.Call<int>("getState");
 					// The state is one of unlocked, revealed or hidden; revealed leaves both
 					// unlocked and hidden false.
 					bool unlocked = (state == ACHIEVEMENT_UNLOCKED);
-					bool incremental = (z.Call<int>("getType") == ACHIEVEMENT_INCREMENTAL);
+					bool incremental = (entry.Call<int>("getType") == ACHIEVEMENT_INCREMENTAL);
 
 					// Example: an incremental achievement at 3 of 10 gives steps 3, totalSteps 10;
 					// a locked standard one gives 0 and 1.
 					AchievementGPGS achievement = new AchievementGPGS
 					{
-						id = z.Call<string>("getAchievementId"),
-						name = z.Call<string>("getName"),
-						description = z.Call<string>("getDescription"),
+						id = entry.Call<string>("getAchievementId"),
+						name = entry.Call<string>("getName"),
+						description = entry.Call<string>("getDescription"),
 						unlocked = unlocked,
 						hidden = (state == ACHIEVEMENT_HIDDEN),
 						incremental = incremental,
-						steps = incremental ? z.Call<int>("getCurrentSteps") : unlocked ? 1 : 0,
-						totalSteps = incremental ? z.Call<int>("getTotalSteps") : 1,
+						steps = incremental ? entry.Call<int>("getCurrentSteps") : unlocked ? 1 : 0,
+						totalSteps = incremental ? entry.Call<int>("getTotalSteps") : 1,
 					};
 					achievements.Add(achievement);
 				}
@@ -308,8 +308,8 @@ public class PlayGames : UnityEngine.MonoBehaviour
 	{
 		Debug.Log("UpdateAchievements(): calling loadAchievements");
 		AchievementCallback = callback;
-		AndroidJavaObject view = playGamesFragment.Call<AndroidJavaObject>("loadAchievements",
-			loadCallback, forceLoad);
+		playGamesFragment.Call<AndroidJavaObject>("loadAchievements",
+			loadAchievementsCallback, forceLoad);
 	}
 	//-------------------
 	//Functions for interacting with the leaderboards
@@ -365,20 +365,20 @@ public class PlayGames : UnityEngine.MonoBehaviour
 		void onResult(AndroidJavaObject topScoreResult)
 		{
 			Debug.Log("PlayGames:LoadTopScoresCallback");
-			AndroidJavaObject y = topScoreResult.Call<AndroidJavaObject>("getScores");
+			AndroidJavaObject buffer = topScoreResult.Call<AndroidJavaObject>("getScores");
 
 			List<LeaderboardGPGS> leaderboard = new List<LeaderboardGPGS>();
 
-			int num_scores = y.Call<int>("getCount");
+			int num_scores = buffer.Call<int>("getCount");
 
 			for (int i = 0; i < num_scores; ++i)
 			{
 
-				AndroidJavaObject z = y.Call<AndroidJavaObject>("get", i);
+				AndroidJavaObject entry = buffer.Call<AndroidJavaObject>("get", i);
 
-				string name = z.Call<string>("getScoreHolderDisplayName");
-				long score = z.Call<long>("getRawScore");
-				long rank = z.Call<long>("getRank");
+				string name = entry.Call<string>("getScoreHolderDisplayName");
+				long score = entry.Call<long>("getRawScore");
+				long rank = entry.Call<long>("getRank");
 
 				leaderboard.Add(new LeaderboardGPGS(name, rank, score));
 
@@ -401,23 +401,23 @@ public class PlayGames : UnityEngine.MonoBehaviour
 		/// <summary>
 		/// Same conversion as the top-scores callback, delivered to PlayerScoreCallback instead.
 		/// </summary>
-		void onResult(AndroidJavaObject topScoreResult)
+		void onResult(AndroidJavaObject playerScoreResult)
 		{
 			Debug.Log("PlayGames:LoadPlayerScoresCallback");
-			AndroidJavaObject y = topScoreResult.Call<AndroidJavaObject>("getScores");
+			AndroidJavaObject buffer = playerScoreResult.Call<AndroidJavaObject>("getScores");
 
 			List<LeaderboardGPGS> leaderboard = new List<LeaderboardGPGS>();
 
-			int num_scores = y.Call<int>("getCount");
+			int num_scores = buffer.Call<int>("getCount");
 
 			for (int i = 0; i < num_scores; ++i)
 			{
 
-				AndroidJavaObject z = y.Call<AndroidJavaObject>("get", i);
+				AndroidJavaObject entry = buffer.Call<AndroidJavaObject>("get", i);
 
-				string name = z.Call<string>("getScoreHolderDisplayName");
-				long score = z.Call<long>("getRawScore");
-				long rank = z.Call<long>("getRank");
+				string name = entry.Call<string>("getScoreHolderDisplayName");
+				long score = entry.Call<long>("getRawScore");
+				long rank = entry.Call<long>("getRank");
 
 				leaderboard.Add(new LeaderboardGPGS(name, rank, score));
 
@@ -445,7 +445,7 @@ public class PlayGames : UnityEngine.MonoBehaviour
 		// Replaces any pending top-score callback; span and collection take the TIME_SPAN_ and
 		// COLLECTION_ codes above.
 		TopScoreCallback = callback;
-		AndroidJavaObject view = playGamesFragment.Call<AndroidJavaObject>("loadTopScores",
+		playGamesFragment.Call<AndroidJavaObject>("loadTopScores",
 			loadTopScoresCallback, id, span, collection, maxResults, forceLoad);
 	}
 
@@ -462,7 +462,7 @@ public class PlayGames : UnityEngine.MonoBehaviour
 		// Replaces any pending player-score callback; the arguments take the same codes as
 		// LoadTopScores.
 		PlayerScoreCallback = callback;
-		AndroidJavaObject view = playGamesFragment.Call<AndroidJavaObject>("loadPlayerScores",
+		playGamesFragment.Call<AndroidJavaObject>("loadPlayerScores",
 			loadPlayerScoresCallback, id, span, collection, maxResults, forceLoad);
 	}
 }

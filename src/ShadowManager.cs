@@ -48,7 +48,7 @@ public class ShadowManager : MonoBehaviour
 
     void Start()
     {
-        meshRenderer = (MeshRenderer)gameObject.GetComponent<MeshRenderer>();
+        meshRenderer = gameObject.GetComponent<MeshRenderer>();
         storedScale = transform.localScale;
         shadowAlphaBlock = new MaterialPropertyBlock();
         alphaID = Shader.PropertyToID("_Alpha");
@@ -60,10 +60,10 @@ public class ShadowManager : MonoBehaviour
         if (LocationTrackers.Length == 0)
             return;
 
-        Vector3 querkMat = new Vector3(0, 0, 0);
+        Vector3 averagePosition = new Vector3(0, 0, 0);
         // If no height is gathered, infinity clamps the fraction to 1, giving MinScale and
         // MinAlpha when TrackedHeightMax is above TrackedHeightMin.
-        float querkPos = Mathf.Infinity;
+        float height = Mathf.Infinity;
 
         // TrackPosition only has to be a valid index. The shadow follows the average of all
         // trackers.
@@ -71,16 +71,16 @@ public class ShadowManager : MonoBehaviour
         {
             if (ShadowInWorldSpace)
             {
-                querkMat = new Vector3(0, 0, 0);
+                averagePosition = new Vector3(0, 0, 0);
 
                 for (int i = 0; i < LocationTrackers.Length; i++)
-                    querkMat += LocationTrackers[i].position;
+                    averagePosition += LocationTrackers[i].position;
 
-                querkMat /= LocationTrackers.Length;
+                averagePosition /= LocationTrackers.Length;
 
                 // Only x and z follow the trackers. Height is pinned to the floor.
-                querkMat.y = ShadowFloorHeight;
-                transform.position = querkMat;
+                averagePosition.y = ShadowFloorHeight;
+                transform.position = averagePosition;
             }
             else
             {
@@ -98,16 +98,15 @@ public class ShadowManager : MonoBehaviour
                             // Y rotation combined; derived from linked track
                             Vector3 f = mat.GetColumn(2);
                             Vector3 u = mat.GetColumn(1);
-                            Quaternion quatVP = Quaternion.LookRotation(f, u);
-                            Vector3 nown = quatVP.eulerAngles;
+                            Vector3 euler = Quaternion.LookRotation(f, u).eulerAngles;
                             // Only yaw is kept so the shadow lies flat.
-                            nown.x = 0; nown.z = 0;
-                            transform.localEulerAngles = nown;
+                            euler.x = 0; euler.z = 0;
+                            transform.localEulerAngles = euler;
                         }
 
                         Vector3 pos = mat.GetColumn(3);
                         // The lowest tracker height in parent space drives the fade.
-                        querkPos = Mathf.Min(querkPos, pos.y);
+                        height = Mathf.Min(height, pos.y);
 
                         posTotal += pos;
 
@@ -137,56 +136,56 @@ public class ShadowManager : MonoBehaviour
             }
 
             for (int i = 0; i < LocationTrackers.Length; i++)
-                querkPos = Mathf.Min(querkPos, LocationTrackers[i].position.y);
+                height = Mathf.Min(height, LocationTrackers[i].position.y);
 
             // Heights are measured from the floor, so a negative value means a tracker is below
             // it.
-            querkPos -= ShadowFloorHeight;
+            height -= ShadowFloorHeight;
         }
 
-        if (querkPos < 0)
+        if (height < 0)
         {
-            querkPos = -querkPos;
+            height = -height;
             // Below the floor, scale returns to the stored scale and a depth of 1 unit or more
             // fades the shadow to MinAlpha.
-            float querkFrac = Mathf.Clamp01(querkPos / 1.0f);
+            float frac = Mathf.Clamp01(height / 1.0f);
 
             // The property block is rewritten only when the fraction changes.
-            if (!MathExt.Similar(lastFrac, querkFrac))
+            if (!MathExt.Similar(lastFrac, frac))
             {
                 transform.localScale = storedScale;
 
                 if (shadowAlphaBlock != null)
                 {
-                    float alphaQ = Mathf.Lerp(1.0f, MinAlpha, querkFrac);
+                    float alpha = Mathf.Lerp(1.0f, MinAlpha, frac);
                     shadowAlphaBlock.Clear();
-                    shadowAlphaBlock.SetFloat(alphaID, alphaQ);
+                    shadowAlphaBlock.SetFloat(alphaID, alpha);
                     meshRenderer.SetPropertyBlock(shadowAlphaBlock);
                 }
             }
 
-            lastFrac = querkFrac;
+            lastFrac = frac;
         }
         else
         {
             // Example: with min 0, max 5 and a height of 2.5, frac is 0.5. Scale becomes 0.875 of
             // the stored scale at MinScale 0.75, and alpha goes halfway to MinAlpha.
-            float querkFrac = Mathf.Clamp01((querkPos - TrackedHeightMin) / (TrackedHeightMax - TrackedHeightMin));
+            float frac = Mathf.Clamp01((height - TrackedHeightMin) / (TrackedHeightMax - TrackedHeightMin));
 
-            if (lastFrac != querkFrac)
+            if (lastFrac != frac)
             {
-                transform.localScale = storedScale * Mathf.Lerp(1.0f, MinScale, querkFrac);
+                transform.localScale = storedScale * Mathf.Lerp(1.0f, MinScale, frac);
 
                 if (shadowAlphaBlock != null)
                 {
-                    float alphaQ = Mathf.Lerp(1.0f, MinAlpha, querkFrac);
+                    float alpha = Mathf.Lerp(1.0f, MinAlpha, frac);
                     shadowAlphaBlock.Clear();
-                    shadowAlphaBlock.SetFloat(alphaID, alphaQ);
+                    shadowAlphaBlock.SetFloat(alphaID, alpha);
                     meshRenderer.SetPropertyBlock(shadowAlphaBlock);
                 }
             }
 
-            lastFrac = querkFrac;
+            lastFrac = frac;
         }
     }
 }

@@ -41,15 +41,13 @@ public static partial class Walk
     }
     
     GameObject[] roots = scene.Value.GetRootGameObjects();
-    for(int pp = 0; pp < roots.Length; ++pp)
+    for(int rootIndex = 0; rootIndex < roots.Length; ++rootIndex)
     {
-    GameObject go = roots[pp];
-    // The array is typed as Component, so each element is cast back to T when yielded.
-    Component[] comps = go.GetComponentsInChildren<T>(includeInactive);
+    GameObject go = roots[rootIndex];
+    T[] comps = go.GetComponentsInChildren<T>(includeInactive);
     for(int i = 0; i < comps.Length; ++i)
     {
-      T t = (T)comps[i];
-      yield return t;
+      yield return comps[i];
     }
     }
   }
@@ -113,13 +111,11 @@ public static partial class Walk
   public static void Tree<TVisitor>(GameObject root, TVisitor visitor, TreeWalkState state = null) where TVisitor : ITreeVisitor
   {
     if(!root) return;
-    var steps = state != null ? state.steps : null;
-    var stack = steps ?? new Stack<TreeWalkState.Step>();
+    var stack = state?.steps ?? new Stack<TreeWalkState.Step>();
     if(0 == stack.Count)
     { // Empty stack, begin at the root.
       // The root itself is never passed to the visitor; only its descendants are.
-      Transform admin = root.transform;
-      stack.Push(new TreeWalkState.Step { child = 0, node = admin });
+      stack.Push(new TreeWalkState.Step { child = 0, node = root.transform });
     }
     while(0 < stack.Count)
     {
