@@ -143,9 +143,10 @@ public class NoteBaseMotor : MonoBehaviour, Conductor.IWatcher
 
     void Conductor.IWatcher.Beat(object token)
     {
+        var step = token as Token;
         // Steps still queued for a note that was forgotten since are dropped.
-        if (notes.ContainsKey((token as Token).note.GetInstanceID()))
-            (token as Token).Notify(this);
+        if (notes.ContainsKey(step.note.GetInstanceID()))
+            step.Notify(this);
     }
 
     void Conductor.IWatcher.Bar(object token)

@@ -53,12 +53,10 @@ public class PinGlue : MonoBehaviour
         if (resetOnDisable)
         {
             // Only the transform whose values were recorded is put back.
-            Transform current = _recorded;
-
-            if (current != null)
+            if (_recorded != null)
             {
-                if (position) current.localPosition = _originalPos;
-                if (rotation) current.localRotation = _originalRot;
+                if (position) _recorded.localPosition = _originalPos;
+                if (rotation) _recorded.localRotation = _originalRot;
             }
         }
     }
